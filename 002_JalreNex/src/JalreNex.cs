@@ -109,10 +109,13 @@ namespace JalreNex
         /// Identifier2=Parameters2
         /// Each Identifier, must be unique and appears before a '='  The parameters
         /// are then comma separated.
+        /// The GroupedFileWithEnd type adds [Group] lines, which carry no '=' and so read as
+        /// comment lines, between Identifier=Parameters lines parsed as in the Equals type.
         public enum FileType
         {
             Equals,
-            CommasOnly
+            CommasOnly,
+            GroupedFileWithEnd
         };
 
         public CommaFileReader(FileType nFt, string strFileName)
@@ -137,7 +140,7 @@ namespace JalreNex
             int nPos;
             string strLine = ReadLine();
 
-            if (m_nFt == FileType.Equals)
+            if (m_nFt == FileType.Equals || m_nFt == FileType.GroupedFileWithEnd)
             {
                 nPos = strLine.IndexOf('=');
 

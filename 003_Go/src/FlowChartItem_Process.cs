@@ -171,11 +171,11 @@ namespace Go
 
                 // Compute CPU clicks to wait
                 ulong lStartTime = 0;
-                Win32.QueryPerformanceCounter(ref lStartTime);
+                Win32.QueryPerformanceCounter(out lStartTime);
 
                 // get core speed
                 ulong lClockHz = 0;
-                Win32.QueryPerformanceFrequency(ref lClockHz);
+                Win32.QueryPerformanceFrequency(out lClockHz);
 
                 // Converts seconds to counter ticks. For example, 1.5 s at a 3,000,000 Hz
                 // frequency is 4,500,000 ticks past the start count. A negative fWaitSec cast to
@@ -193,7 +193,7 @@ namespace Go
             else
             {
                 ulong lCurrTime = 0;
-                Win32.QueryPerformanceCounter(ref lCurrTime);
+                Win32.QueryPerformanceCounter(out lCurrTime);
 
                 if (lCurrTime < ct.m_lWaitEnd)
                 {

@@ -1910,7 +1910,7 @@ namespace Go
 		private void menuTiming_Click(object sender, System.EventArgs e)
 		{
 			ulong		uFreq = 0ul;
-			Win32.QueryPerformanceFrequency( ref uFreq );
+			Win32.QueryPerformanceFrequency( out uFreq );
 			using( StreamWriter wr = new StreamWriter( "times.txt", false, Encoding.Unicode ) )
 			{
 				string	str;

@@ -63,7 +63,7 @@ namespace Go
 
 				// get the language to use
 				// true is returned if the user makes a change, and then we must reload the MessageIDs strings
-			} while (LanguageObjects.SetLanguage(LanguageObjects.Show.OnlyIfPreferred));
+			} while (LanguageObjects.SetLanguage(LanguageObjects.Show.ShowIfProblem));
 			
 			
 			// we do now so let's do a splash screen

@@ -1,0 +1,173 @@
+/*
+ * win32stub.c - STAND-IN for the Windows DLLs behind JalreNex.Win32 (kernel32, winmm, user32,
+ * gdi32, setupapi, advapi32) on Linux under Mono. It holds only the entry points Win32 declares.
+ * Real work where Linux can do it: the performance counter from the monotonic clock, and
+ * timeSetEvent as a periodic timer thread. The XOR outline drawing is a renderer's and is a
+ * plain stand-in that draws nothing. The serial device enumeration reports no device present.
+ * Built by JalreNex.csproj with gcc and mapped by JalreNex.dll.config (dllmap, non-Windows only).
+ */
+#include <pthread.h>
+#include <stdint.h>
+#include <stdlib.h>
+#include <time.h>
+#include <errno.h>
+
+/* ---- Performance counter: nanoseconds of the monotonic clock ---- */
+int QueryPerformanceCounter(uint64_t *pCount)
+{
+	struct timespec ts;
+	clock_gettime(CLOCK_MONOTONIC, &ts);
+	*pCount = (uint64_t)ts.tv_sec * 1000000000ull + (uint64_t)ts.tv_nsec;
+	return 1;
+}
+
+int QueryPerformanceFrequency(uint64_t *pFrequency)
+{
+	*pFrequency = 1000000000ull;
+	return 1;
+}
+
+/* ---- Multimedia timer: one thread per timer, calling back every period ---- */
+typedef void (*TIMECALLBACK)(uint32_t uTimerID, uint32_t uMsg, uint32_t dwUser, uint32_t dw1, uint32_t dw2);
+
+#define MAX_TIMERS 16
+#define TIME_PERIODIC 1
+
+typedef struct
+{
+	int				bUsed;
+	volatile int	bStop;
+	uint32_t		uDelay;
+	uint32_t		uFlags;
+	TIMECALLBACK	pfn;
+	uintptr_t		dwUser;
+	pthread_t		thread;
+} TIMERSLOT;
+
+static TIMERSLOT		s_aTimers[MAX_TIMERS];
+static pthread_mutex_t	s_mutexTimers = PTHREAD_MUTEX_INITIALIZER;
+
+static void AddMs(struct timespec *pts, uint32_t uMs)
+{
+	pts->tv_sec += uMs / 1000;
+	pts->tv_nsec += (long)(uMs % 1000) * 1000000L;
+	if (pts->tv_nsec >= 1000000000L)
+	{
+		pts->tv_sec++;
+		pts->tv_nsec -= 1000000000L;
+	}
+}
+
+static void *TimerThread(void *pArg)
+{
+	TIMERSLOT *pSlot = (TIMERSLOT *)pArg;
+	uint32_t uID = (uint32_t)(pSlot - s_aTimers) + 1;
+	struct timespec tsNext;
+	clock_gettime(CLOCK_MONOTONIC, &tsNext);
+	for (;;)
+	{
+		AddMs(&tsNext, pSlot->uDelay);
+		while (clock_nanosleep(CLOCK_MONOTONIC, TIMER_ABSTIME, &tsNext, NULL) == EINTR)
+			;
+		if (pSlot->bStop)
+			break;
+		pSlot->pfn(uID, 0, (uint32_t)pSlot->dwUser, 0, 0);
+		if (!(pSlot->uFlags & TIME_PERIODIC))
+			break;
+	}
+	return NULL;
+}
+
+uint32_t timeSetEvent(uint32_t uDelay, uint32_t uResolution, TIMECALLBACK pfn, uintptr_t dwUser, uint32_t fuEvent)
+{
+	(void)uResolution;
+	if (pfn == NULL || uDelay == 0)
+		return 0;
+	pthread_mutex_lock(&s_mutexTimers);
+	for (int i = 0; i < MAX_TIMERS; i++)
+	{
+		if (s_aTimers[i].bUsed)
+			continue;
+		TIMERSLOT *pSlot = &s_aTimers[i];
+		pSlot->bUsed = 1;
+		pSlot->bStop = 0;
+		pSlot->uDelay = uDelay;
+		pSlot->uFlags = fuEvent;
+		pSlot->pfn = pfn;
+		pSlot->dwUser = dwUser;
+		if (pthread_create(&pSlot->thread, NULL, TimerThread, pSlot) != 0)
+		{
+			pSlot->bUsed = 0;
+			break;
+		}
+		pthread_mutex_unlock(&s_mutexTimers);
+		return (uint32_t)i + 1;
+	}
+	pthread_mutex_unlock(&s_mutexTimers);
+	return 0;
+}
+
+uint32_t timeKillEvent(uint32_t uTimerID)
+{
+	if (uTimerID == 0 || uTimerID > MAX_TIMERS)
+		return 97;	/* MMSYSERR_INVALPARAM */
+	pthread_mutex_lock(&s_mutexTimers);
+	TIMERSLOT *pSlot = &s_aTimers[uTimerID - 1];
+	if (!pSlot->bUsed)
+	{
+		pthread_mutex_unlock(&s_mutexTimers);
+		return 97;
+	}
+	pSlot->bStop = 1;
+	pthread_t thread = pSlot->thread;
+	pthread_mutex_unlock(&s_mutexTimers);
+	/* A kill from inside the callback cannot wait for its own thread */
+	if (pthread_equal(thread, pthread_self()))
+		pthread_detach(thread);
+	else
+		pthread_join(thread, NULL);
+	pthread_mutex_lock(&s_mutexTimers);
+	pSlot->bUsed = 0;
+	pthread_mutex_unlock(&s_mutexTimers);
+	return 0;
+}
+
+/* ---- XOR outline drawing: plain stand-in, nothing is drawn ---- */
+void *GetCapture(void) { return (void *)1; }
+void *GetDC(void *hWnd) { (void)hWnd; return (void *)1; }
+int ReleaseDC(void *hWnd, void *hDC) { (void)hWnd; (void)hDC; return 1; }
+void *CreatePen(int nStyle, int nWidth, uint32_t crColor) { (void)nStyle; (void)nWidth; (void)crColor; return (void *)1; }
+void *SelectObject(void *hdc, void *hObj) { (void)hdc; return hObj; }
+int DeleteObject(void *hObj) { (void)hObj; return 1; }
+int SetROP2(void *hdc, int nMode) { (void)hdc; (void)nMode; return 13; }
+int Polyline(void *hdc, const int *pPoints, int nCount) { (void)hdc; (void)pPoints; (void)nCount; return 1; }
+int Arc(void *hdc, int l, int t, int r, int b, int xs, int ys, int xe, int ye)
+{
+	(void)hdc; (void)l; (void)t; (void)r; (void)b; (void)xs; (void)ys; (void)xe; (void)ye;
+	return 1;
+}
+
+/* ---- Serial port enumeration: no device is present ---- */
+void *SetupDiGetClassDevsA(void *pGuid, void *pEnumerator, void *hwndParent, int nFlags)
+{
+	(void)pGuid; (void)pEnumerator; (void)hwndParent; (void)nFlags;
+	return (void *)1;
+}
+int SetupDiEnumDeviceInfo(void *hDevInfo, int nIndex, void *pData) { (void)hDevInfo; (void)nIndex; (void)pData; return 0; }
+void *SetupDiOpenDevRegKey(void *hDevInfo, void *pData, int nScope, int nProfile, int nKeyType, int nSam)
+{
+	(void)hDevInfo; (void)pData; (void)nScope; (void)nProfile; (void)nKeyType; (void)nSam;
+	return (void *)(intptr_t)-1;
+}
+int SetupDiGetDeviceRegistryPropertyA(void *hDevInfo, void *pData, int nProperty, int *pType, char *pBuffer, int nSize, int *pRequired)
+{
+	(void)hDevInfo; (void)pData; (void)nProperty; (void)pType; (void)pBuffer; (void)nSize; (void)pRequired;
+	return 0;
+}
+int SetupDiDestroyDeviceInfoList(void *hDevInfo) { (void)hDevInfo; return 1; }
+int RegQueryValueExA(void *hKey, const char *pName, int nReserved, uint32_t *pType, char *pData, int *pSize)
+{
+	(void)hKey; (void)pName; (void)nReserved; (void)pType; (void)pData; (void)pSize;
+	return 2;	/* ERROR_FILE_NOT_FOUND */
+}
+int RegCloseKey(void *hKey) { (void)hKey; return 0; }
