@@ -951,7 +951,7 @@ namespace Go
             // Scout controllers get eight separate on or off instructions, one per bit with the
             // low bit first. Other controllers take a single OUT instruction with the value as its
             // byte.
-            if (cdhg.GetCapabilities().nCorrectID == ControlBase.ControlType.Scout)
+            if (cdhg.GetCapabilities().nCorrectID == ControlBase.ControlType.Contact)
             {
                 for (int i = 0; i < 8; i++)
                 {

@@ -522,7 +522,7 @@ namespace Go
 			m_ch = new ControlHandler( "0", Program.m_strAppStartupPath,
 				(ControlHandler.InterfaceTypes[])alIFTypes.ToArray( typeof( ControlHandler.InterfaceTypes ) ) );
 
-			m_ch.SelectInterface( ControlHandler.ShowDialogue.IfNeeded );
+			m_ch.SelectInterface( ControlHandler.ShowDialogue.ShowIfProblem );
 
 			m_bIncorrectControllerAlreadyDisplayed = false;
 			m_cf = m_ch.NewInterface();
@@ -2507,7 +2507,7 @@ namespace Go
 
 		private void menuSelInt_Click(object sender, System.EventArgs e)
 		{
-			DialogResult	result = m_ch.SelectInterface( ControlHandler.ShowDialogue.Always );
+			DialogResult	result = m_ch.SelectInterface( ControlHandler.ShowDialogue.ShowAlways );
 			if( result != DialogResult.OK )
 				return;
 
@@ -3467,10 +3467,10 @@ namespace Go
 			DS.m_bZeroOutputsAndMotors = true;
 			for( int n = 0; n < DS.m_ioMaster.abOut.Length; n++ )
 				DS.m_ioMaster.abOut[ n ] = false;
-			m_cf.SetOutputs( DS.m_ioMaster.abOut, ControlBase.CommandAction.Execute );
+			m_cf.SetOutputs( DS.m_ioMaster.abOut, ControlBase.CommandAction.WriteAlways );
 			for( int n = 0; n < DS.m_ioMaster.anMotor.Length; n++ )
 				DS.m_ioMaster.anMotor[ n ] = 0;
-			m_cf.SetMotors( DS.m_ioMaster.anMotor, ControlBase.CommandAction.Execute );
+			m_cf.SetMotors( DS.m_ioMaster.anMotor, ControlBase.CommandAction.WriteAlways );
 
 			DS.m_bCommsError = false;
 
@@ -3484,17 +3484,17 @@ namespace Go
 		{
 			switch( ct )
 			{
-				case ControlBase.ControlType.NotKnown:
+				case ControlBase.ControlType.NoInterface:
 					return MT.LU( "CONIF_E3_SI" );
-				case ControlBase.ControlType.CrashControllerV0:
+				case ControlBase.ControlType.Contact:
 					return MT.LU( "CONIF_E3_CC" );
-				case ControlBase.ControlType.DashBoard:
+				case ControlBase.ControlType.Solo18:
 					return MT.LU( "CONIF_E3_S18" );
-				case ControlBase.ControlType.DashBoard2:
+				case ControlBase.ControlType.Solo28:
 					return MT.LU( "CONIF_E3_S28" );
 				case ControlBase.ControlType.FlowGo:
 					return MT.LU( "CONIF_E3_FG" );
-				case ControlBase.ControlType.CCP:
+				case ControlBase.ControlType.ContactPlus:
 					return MT.LU( "CONIF_E3_CCP" );
 				default:
 					return MT.LU( "CONIF_E3_UN" );
@@ -3514,10 +3514,10 @@ namespace Go
 			short[]				anZero = new short[ m_capIF.nNumMotors ];
 			for( int n = 0; n < abFalse.Length; n++ )
 				abFalse[ n ] = false;
-			m_cf.SetOutputs( abFalse, ControlBase.CommandAction.Execute );
+			m_cf.SetOutputs( abFalse, ControlBase.CommandAction.WriteAlways );
 			for( int n = 0; n < anZero.Length; n++ )
 				anZero[ n ] = 0;
-			m_cf.SetMotors( anZero, ControlBase.CommandAction.Execute );
+			m_cf.SetMotors( anZero, ControlBase.CommandAction.WriteAlways );
 
 			m_cf.Close();
 			m_ucIO.SetInputsAndSensorsReadOnly( false );
@@ -3780,13 +3780,13 @@ namespace Go
 				m_areDoComms.WaitOne();
 				if( m_bCommsRead )
 				{
-					if( ! m_cf.ReadInputs( out DS.m_abInputs ) )
+					if( ! m_cf.ReadInputs( ref DS.m_abInputs ) )
 						DS.m_bCommsError = true;
 					else
 					{
 						for( int n = 0; n < DS.m_ioMaster.abIn.Length; n++ )
 							DS.m_ioMaster.abIn[ n ] = DS.m_abInputs[ n ];
-						if( ! m_cf.ReadAllAnalogues( out DS.m_afAnalogue ) )
+						if( ! m_cf.ReadAllAnalogues( ref DS.m_afAnalogue ) )
 							DS.m_bCommsError = true;
 						else
 						{
@@ -3797,9 +3797,9 @@ namespace Go
 				}
 				else
 				{
-					if( ! m_cf.SetOutputs( DS.m_ioMaster.abOut, ControlBase.CommandAction.QueueToLast ) )
+					if( ! m_cf.SetOutputs( DS.m_ioMaster.abOut, ControlBase.CommandAction.WriteIfDifferent ) )
 						DS.m_bCommsError = true;
-					else if( ! m_cf.SetMotors( DS.m_ioMaster.anMotor, ControlBase.CommandAction.QueueToLast ) )
+					else if( ! m_cf.SetMotors( DS.m_ioMaster.anMotor, ControlBase.CommandAction.WriteIfDifferent ) )
 						DS.m_bCommsError = true;
 				}
 				m_areCommsDone.Set();
@@ -3894,9 +3894,9 @@ namespace Go
 
 			DialogDownLoad	dlg;
 			if( DS.m_bInterfaceConnected )
-				dlg = new DialogDownLoad( (ControlMIRORIAProtocol)m_cf, DialogDownLoad.ConnectedMode.Connected );
+				dlg = new DialogDownLoad( (ControlDHGProtocol)m_cf, DialogDownLoad.ConnectedMode.Connected );
 			else
-				dlg = new DialogDownLoad( (ControlMIRORIAProtocol)m_cf, DialogDownLoad.ConnectedMode.NotConnected );
+				dlg = new DialogDownLoad( (ControlDHGProtocol)m_cf, DialogDownLoad.ConnectedMode.NotConnected );
 			dlg.IndicateErrorItem += new DialogDownLoad.delEH_GenUse(dlg_IndicateErrorItem);
 			dlg.IndicateErrorItemOver += new DialogDownLoad.delEH(dlg_IndicateErrorItemOver);
 			Point		pt = new Point( this.Right, this.Bottom );
