@@ -652,9 +652,9 @@ namespace Go
 			AssignButton(  tsbutton.LearnStop, MT.LU( "MES_TB_LEARNSTOP" ), MT.LU( "MES_TB_TT_LEARNSTOP" ) );
 
 			AssignButton( tsbutton.Selection, MT.LU( "MES_TB_FCSEL" ), MT.LU( "MES_TB_TT_FCSEL" ) );
-			AssignButton( tsbutton.NewProcedure, MT.LU( "" ), MT.LU( "" ) );
+			AssignButton( tsbutton.NewProcedure, MT.LU( "MES_TB_FCNEWPROC" ), MT.LU( "MES_TB_TT_FCNEWPROC" ) );
 			AssignButton( tsbutton.StopItem, MT.LU( "MES_TB_FCSTOP" ), MT.LU( "MES_TB_TT_FCSTOP" ) );
-			AssignButton( tsbutton.ProcessItem, MT.LU( "" ), MT.LU( "" ) );
+			AssignButton( tsbutton.ProcessItem, MT.LU( "MES_TB_FCPROC" ), MT.LU( "MES_TB_TT_FCPROC" ) );
 			AssignButton( tsbutton.OutputItem, MT.LU( "MES_TB_FCOUTP" ), MT.LU( "MES_TB_TT_FCOUTP" ) );
 			AssignButton( tsbutton.DecisionItem, MT.LU( "MES_TB_FCDEC" ), MT.LU( "MES_TB_TT_FCDEC" ) );
 			AssignButton( tsbutton.ConnectionLine, MT.LU( "MES_TB_FCLINE" ), MT.LU( "MES_TB_TT_FCLINE" ) );
