@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using JalreNex;
 
@@ -518,7 +520,7 @@ namespace Go
 		private void m_btnBrowse_Click(object sender, EventArgs e)
 		{
 			OpenFileDialog dlg = new OpenFileDialog();
-			dlg.Filter = MT.LU("PAN_EDOUTP_S15");		// Sound files (*.wav;*.mid)|*.wav;*.mid|All files (*.*)|*.*
+			dlg.Filter = MT.LU("PAN_EDOUTP_S15");		// Sound files (*.wav)|*.wav|All files (*.*)|*.*
 			if (m_tbSound.Text.Length != 0)
 				dlg.FileName = m_tbSound.Text;
 			if (dlg.ShowDialog(this) == DialogResult.OK)
@@ -527,22 +529,24 @@ namespace Go
 		}
 
 		/// <summary>
-		/// A value passes when DS can work it out, as the block does when it runs; a plain number
-		/// must also lie in fMin..fMax. The error string is put back as it was, as nothing runs here.
+		/// A value passes when DS can work it out, as the block does when it runs. Variables have
+		/// their values only then (a Make block may make them), so each name stands for a number
+		/// here. A plain number must also lie in fMin..fMax. The error string is put back as it
+		/// was, as nothing runs here.
 		/// </summary>
 		private bool CheckValue(string strValue, float fMin, float fMax, Control ctl)
 		{
 			float f;
 			string strErrorBefore = DS.m_strErrorString;
 			DS.m_strErrorString = null;
-			DS.ExpressionEval(out f, strValue, DS.EvalMode.RunTime);
+			DS.ExpressionEval(out f, Regex.Replace(strValue, @"\p{L}[\p{L}\p{Nd}_]*", " 1 "), DS.EvalMode.RunTime);
 			bool bWorks = DS.m_strErrorString == null;
 			DS.m_strErrorString = strErrorBefore;
 
 			string strError = null;
 			if (!bWorks)
 				strError = string.Format(MT.LU("PAN_EDOUTP_E1B"), strValue);
-			else if (float.TryParse(strValue, out f) && (f < fMin || f > fMax))
+			else if (float.TryParse(strValue, NumberStyles.Float, CultureInfo.InvariantCulture, out f) && (f < fMin || f > fMax))
 				strError = string.Format(MT.LU("PAN_EDOUTP_E2B"), strValue, fMin, fMax);
 
 			if (strError == null)
