@@ -128,7 +128,7 @@ namespace Go
 			this.m_lblProcedure.Name = "m_lblProcedure";
 			this.m_lblProcedure.Size = new System.Drawing.Size(110, 18);
 			this.m_lblProcedure.TabIndex = 0;
-			this.m_lblProcedure.Text = "Procedure:";
+			this.m_lblProcedure.Text = "Procedure name:";
 			// m_cbProcedure
 			this.m_cbProcedure.Location = new System.Drawing.Point(120, 3);
 			this.m_cbProcedure.Name = "m_cbProcedure";
