@@ -1342,7 +1342,7 @@ namespace Go
 						tsb.Enabled = false;
 					else
 						tsb.Enabled = true;
-					if( m_scFlowChart.FlowChartState == ScrollableControl_EditFlowChart.FlowChartStateType.Selection )
+					if( m_scFlowChart.FlowChartState == ScrollableControl_EditFlowChart.FlowChartStateType.SelectionMode )
 						tsb.Checked = true;
 					else
 						tsb.Checked = false;
