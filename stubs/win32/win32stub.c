@@ -171,3 +171,11 @@ int RegQueryValueExA(void *hKey, const char *pName, int nReserved, uint32_t *pTy
 	return 2;	/* ERROR_FILE_NOT_FOUND */
 }
 int RegCloseKey(void *hKey) { (void)hKey; return 0; }
+
+/* ---- Clipboard: plain stand-in, every call succeeds and nothing is kept ---- */
+int OpenClipboard(void *hWndNewOwner) { (void)hWndNewOwner; return 1; }
+int EmptyClipboard(void) { return 1; }
+void *SetClipboardData(uint32_t uFormat, void *hMem) { (void)uFormat; return hMem; }
+int CloseClipboard(void) { return 1; }
+void *CopyEnhMetaFileA(void *hemfSrc, const char *pFile) { (void)pFile; return hemfSrc; }
+int DeleteEnhMetaFile(void *hemf) { (void)hemf; return 1; }
