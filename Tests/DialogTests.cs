@@ -20,7 +20,7 @@ namespace Tests
 			MT.InitialiseMessageStringsFromProgram( new string[] {
 				"DLGCONERR_RETRY", "Retry", "DLGCONERR_CHOOSEIF", "Choose interface",
 				"DLGCONERR_QUIT", "Quit", "DLGCONERR_CANCEL", "Cancel",
-				"DLGOPT_DEFCOL", "Default colours", "DLGSTART_SELECTED", "Only ticked" } );
+				"DLGSTART_SELECTED", "Only ticked" } );
 		}
 
 		private static T Find<T>( Control parent, Func<T, bool> fnMatch ) where T : Control
@@ -115,16 +115,6 @@ namespace Tests
 			Assert.Equal( DialogResult.Yes, ShowAndClick( new DialogConnectError( "body", "title", DialogConnectError.MiddleButtonText.Quit ), "Choose interface" ) );
 			Assert.Equal( DialogResult.Cancel, ShowAndClick( new DialogConnectError( "body", "title", DialogConnectError.MiddleButtonText.Quit ), "Quit" ) );
 			Assert.Equal( DialogResult.Cancel, ShowAndClick( new DialogConnectError( "body", "title", DialogConnectError.MiddleButtonText.Cancel ), "Cancel" ) );
-		}
-
-		[Fact]
-		public void Options_DefaultColoursInMainFramesOrder()
-		{
-			DialogOptions		dlg = new DialogOptions();
-			dlg.NewColors = new Color[] { Color.Pink, Color.Pink, Color.Pink, Color.Pink, Color.Pink, Color.Pink };
-			Assert.Equal( DialogResult.OK, ShowAndClick( dlg, "Default colours", "OK" ) );
-			Assert.Equal( new Color[] { DS.m_colSymbolStartDefault, DS.m_colSymbolProcedureDefault, DS.m_colSymbolNormalDefault,
-				DS.m_colSymbolSelectedDefault, DS.m_colSymbolRunningDefault, DS.m_colLineDefault }, dlg.NewColors );
 		}
 
 		[Fact]

@@ -23,7 +23,6 @@ namespace Go
 		private System.Windows.Forms.GroupBox	m_gbColours;
 		private System.Windows.Forms.Label[]	m_albColours;
 		private System.Windows.Forms.Button[]	m_abtnColours;
-		private System.Windows.Forms.Button		m_btnDefaultColours;
 		private System.Windows.Forms.Button		m_btnOK;
 		private System.Windows.Forms.Button		m_btnCancel;
 
@@ -88,12 +87,6 @@ namespace Go
 			dlg.Dispose();
 		}
 
-		private void m_btnDefaultColours_Click( object sender, EventArgs e )
-		{
-			NewColors = new Color[] { DS.m_colSymbolStartDefault, DS.m_colSymbolProcedureDefault, DS.m_colSymbolNormalDefault,
-										DS.m_colSymbolSelectedDefault, DS.m_colSymbolRunningDefault, DS.m_colLineDefault };
-		}
-
 		#region Windows Form Designer generated code
 		private void InitializeComponent()
 		{
@@ -105,7 +98,6 @@ namespace Go
 			this.m_gbColours = new System.Windows.Forms.GroupBox();
 			this.m_albColours = new System.Windows.Forms.Label[ ms_astrColourIDs.Length ];
 			this.m_abtnColours = new System.Windows.Forms.Button[ ms_astrColourIDs.Length ];
-			this.m_btnDefaultColours = new System.Windows.Forms.Button();
 			this.m_btnOK = new System.Windows.Forms.Button();
 			this.m_btnCancel = new System.Windows.Forms.Button();
 			this.m_gbToolbar.SuspendLayout();
@@ -171,19 +163,10 @@ namespace Go
 				this.m_gbColours.Controls.Add(this.m_abtnColours[ n ]);
 			}
 			// 
-			// m_btnDefaultColours
-			// 
-			this.m_btnDefaultColours.Location = new System.Drawing.Point(12, 20 + ms_astrColourIDs.Length * 28);
-			this.m_btnDefaultColours.Size = new System.Drawing.Size(150, 23);
-			this.m_btnDefaultColours.TabIndex = ms_astrColourIDs.Length;
-			this.m_btnDefaultColours.Text = MT.LU("DLGOPT_DEFCOL");
-			this.m_btnDefaultColours.Click += new System.EventHandler(this.m_btnDefaultColours_Click);
-			// 
 			// m_gbColours
 			// 
-			this.m_gbColours.Controls.Add(this.m_btnDefaultColours);
 			this.m_gbColours.Location = new System.Drawing.Point(12, 148);
-			this.m_gbColours.Size = new System.Drawing.Size(300, 32 + ( ms_astrColourIDs.Length + 1 ) * 28);
+			this.m_gbColours.Size = new System.Drawing.Size(300, 32 + ms_astrColourIDs.Length * 28);
 			this.m_gbColours.TabIndex = 2;
 			this.m_gbColours.TabStop = false;
 			this.m_gbColours.Text = MT.LU("DLGOPT_COLOURS");

@@ -603,7 +603,7 @@ namespace Go
 			{
 				Stream isIco = asm.GetManifestResourceStream( "Go." + strIconName );
 				Icon icon32 = new Icon( isIco, 32, 32 );
-				isIco.Position = 0;
+				isIco = asm.GetManifestResourceStream( "Go." + strIconName );	// Icon( Stream ) may close the stream
 				Icon icon16 = new Icon( isIco, 16, 16 );
 				m_ilToolBar32.Images.Add( icon32 );
 				m_ilToolBar16.Images.Add( icon16 );
