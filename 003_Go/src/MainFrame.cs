@@ -3894,9 +3894,9 @@ namespace Go
 
 			DialogDownLoad	dlg;
 			if( DS.m_bInterfaceConnected )
-				dlg = new DialogDownLoad( (ControlMIRORIAProtocol)m_cf, DialogDownLoad.ConnectedMode.Connected );
+				dlg = new DialogDownLoad( (ControlDHGProtocol)m_cf, DialogDownLoad.ConnectedMode.Connected );
 			else
-				dlg = new DialogDownLoad( (ControlMIRORIAProtocol)m_cf, DialogDownLoad.ConnectedMode.NotConnected );
+				dlg = new DialogDownLoad( (ControlDHGProtocol)m_cf, DialogDownLoad.ConnectedMode.NotConnected );
 			dlg.IndicateErrorItem += new DialogDownLoad.delEH_GenUse(dlg_IndicateErrorItem);
 			dlg.IndicateErrorItemOver += new DialogDownLoad.delEH(dlg_IndicateErrorItemOver);
 			Point		pt = new Point( this.Right, this.Bottom );
