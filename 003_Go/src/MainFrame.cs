@@ -436,6 +436,7 @@ namespace Go
 			DS.m_delSoundPlay = new DS.Sound_PlayDelegate ( MainFrame_Sound_PlayHandler );
 			DS.m_delSoundStop = new DS.Sound_StopDelegate ( MainFrame_Sound_StopHandler );
 			DS.m_delIsPlaying = new DS.Sound_IsPlayingDelegate ( MainFrame_Sound_IsPlayingHandler );
+			DS.m_formMainFrame = this;
 
 			m_bFollowFlowCharts = false;
 

@@ -3,7 +3,8 @@
  * gdi32, setupapi, advapi32) on Linux under Mono. It holds only the entry points Win32 declares.
  * Real work where Linux can do it: the performance counter from the monotonic clock, and
  * timeSetEvent as a periodic timer thread. The XOR outline drawing is a renderer's and is a
- * plain stand-in that draws nothing. The serial device enumeration reports no device present.
+ * plain stand-in that draws nothing. The sound plays nothing but lasts its WAV file's length.
+ * The serial device enumeration reports no device present.
  * Built by JalreNex.csproj with gcc and mapped by JalreNex.dll.config (dllmap, non-Windows only).
  */
 #include <pthread.h>
@@ -11,6 +12,9 @@
 #include <stdlib.h>
 #include <time.h>
 #include <errno.h>
+#include <stdio.h>
+#include <string.h>
+#include <strings.h>
 
 /* ---- Performance counter: nanoseconds of the monotonic clock ---- */
 int QueryPerformanceCounter(uint64_t *pCount)
@@ -145,6 +149,180 @@ int Arc(void *hdc, int l, int t, int r, int b, int xs, int ys, int xe, int ye)
 {
 	(void)hdc; (void)l; (void)t; (void)r; (void)b; (void)xs; (void)ys; (void)xe; (void)ye;
 	return 1;
+}
+
+/* ---- Sound: mciSendString on waveaudio devices. Nothing is heard (there is no sound
+ * device here), but a sound "plays" for its WAV file's own length, from the RIFF header's byte
+ * rate and data chunk size, so a play-and-wait lasts as long as the sound would. Commands:
+ * open "file" type waveaudio alias X / play X [from 0] [notify] / stop X / close X /
+ * status X mode (-> "playing" or "stopped"). No notification is sent. ---- */
+#define MCIERR_INVALID_DEVICE_NAME	263
+#define MCIERR_UNRECOGNIZED_COMMAND	261
+#define MCIERR_FILE_NOT_FOUND		275
+#define MCIERR_DUPLICATE_ALIAS		289
+#define MCIERR_INVALID_FILE			296
+#define MCIERR_OUT_OF_MEMORY		264
+#define MAX_SOUNDS 64
+
+typedef struct
+{
+	int			bUsed;
+	char		szAlias[64];
+	uint64_t	uLengthNs;
+	uint64_t	uEndNs;		/* 0: not playing */
+} SOUNDSLOT;
+
+static SOUNDSLOT		s_aSounds[MAX_SOUNDS];
+static pthread_mutex_t	s_mutexSounds = PTHREAD_MUTEX_INITIALIZER;
+
+static uint64_t NowNs(void)
+{
+	uint64_t u;
+	QueryPerformanceCounter(&u);
+	return u;
+}
+
+static uint32_t Le32(const unsigned char *p)
+{
+	return (uint32_t)p[0] | ((uint32_t)p[1] << 8) | ((uint32_t)p[2] << 16) | ((uint32_t)p[3] << 24);
+}
+
+/* The length of a WAV file in nanoseconds, or an MCI error (negative) */
+static int64_t WavLength(const char *pszFile)
+{
+	FILE *pf = fopen(pszFile, "rb");
+	if (pf == NULL)
+		return -MCIERR_FILE_NOT_FOUND;
+	unsigned char abHead[12], abChunk[8], abFmt[12];
+	uint32_t uByteRate = 0;
+	int64_t nResult = -MCIERR_INVALID_FILE;
+	if (fread(abHead, 1, 12, pf) == 12 && memcmp(abHead, "RIFF", 4) == 0 && memcmp(abHead + 8, "WAVE", 4) == 0)
+	{
+		while (fread(abChunk, 1, 8, pf) == 8)
+		{
+			uint32_t uSize = Le32(abChunk + 4);
+			if (memcmp(abChunk, "fmt ", 4) == 0 && uSize >= 12)
+			{
+				if (fread(abFmt, 1, 12, pf) != 12)
+					break;
+				uByteRate = Le32(abFmt + 8);
+				uSize -= 12;
+			}
+			else if (memcmp(abChunk, "data", 4) == 0)
+			{
+				if (uByteRate != 0)
+					nResult = (int64_t)((uint64_t)uSize * 1000000000ull / uByteRate);
+				break;
+			}
+			/* chunks are padded to an even size */
+			if (fseek(pf, (long)(uSize + (uSize & 1)), SEEK_CUR) != 0)
+				break;
+		}
+	}
+	fclose(pf);
+	return nResult;
+}
+
+/* The next word of the command, or a "quoted" one, into pszWord; the rest after it */
+static const char *NextWord(const char *p, char *pszWord, size_t nSize)
+{
+	size_t n = 0;
+	while (*p == ' ' || *p == '\t')
+		p++;
+	char cEnd = ' ';
+	if (*p == '"')
+	{
+		cEnd = '"';
+		p++;
+	}
+	while (*p != '\0' && *p != cEnd && !(cEnd == ' ' && *p == '\t'))
+	{
+		if (n + 1 < nSize)
+			pszWord[n++] = *p;
+		p++;
+	}
+	if (*p == '"')
+		p++;
+	pszWord[n] = '\0';
+	return p;
+}
+
+static SOUNDSLOT *FindSound(const char *pszAlias)
+{
+	for (int i = 0; i < MAX_SOUNDS; i++)
+		if (s_aSounds[i].bUsed && strcasecmp(s_aSounds[i].szAlias, pszAlias) == 0)
+			return &s_aSounds[i];
+	return NULL;
+}
+
+static uint32_t SoundCommand(const char *pszCommand, char *pszReturn, uint32_t uReturnSize)
+{
+	char szVerb[32], szName[1024], szWord[64];
+	const char *p = NextWord(pszCommand, szVerb, sizeof(szVerb));
+	p = NextWord(p, szName, sizeof(szName));
+
+	if (strcasecmp(szVerb, "open") == 0)
+	{
+		char szAlias[64] = "";
+		for (;;)
+		{
+			p = NextWord(p, szWord, sizeof(szWord));
+			if (szWord[0] == '\0')
+				break;
+			if (strcasecmp(szWord, "alias") == 0)
+				p = NextWord(p, szAlias, sizeof(szAlias));
+			else if (strcasecmp(szWord, "type") == 0)
+				p = NextWord(p, szWord, sizeof(szWord));
+		}
+		if (FindSound(szAlias) != NULL)
+			return MCIERR_DUPLICATE_ALIAS;
+		int64_t nLength = WavLength(szName);
+		if (nLength < 0)
+			return (uint32_t)-nLength;
+		for (int i = 0; i < MAX_SOUNDS; i++)
+		{
+			if (s_aSounds[i].bUsed)
+				continue;
+			s_aSounds[i].bUsed = 1;
+			strcpy(s_aSounds[i].szAlias, szAlias);
+			s_aSounds[i].uLengthNs = (uint64_t)nLength;
+			s_aSounds[i].uEndNs = 0;
+			return 0;
+		}
+		return MCIERR_OUT_OF_MEMORY;
+	}
+
+	SOUNDSLOT *pSound = FindSound(szName);
+	if (pSound == NULL)
+		return MCIERR_INVALID_DEVICE_NAME;
+	if (strcasecmp(szVerb, "play") == 0)
+		pSound->uEndNs = NowNs() + pSound->uLengthNs;
+	else if (strcasecmp(szVerb, "stop") == 0)
+		pSound->uEndNs = 0;
+	else if (strcasecmp(szVerb, "close") == 0)
+		pSound->bUsed = 0;
+	else if (strcasecmp(szVerb, "status") == 0)
+	{
+		NextWord(p, szWord, sizeof(szWord));
+		if (strcasecmp(szWord, "mode") != 0)
+			return MCIERR_UNRECOGNIZED_COMMAND;
+		if (pSound->uEndNs != 0 && NowNs() >= pSound->uEndNs)
+			pSound->uEndNs = 0;
+		if (pszReturn != NULL && uReturnSize > 0)
+			snprintf(pszReturn, uReturnSize, "%s", pSound->uEndNs != 0 ? "playing" : "stopped");
+	}
+	else
+		return MCIERR_UNRECOGNIZED_COMMAND;
+	return 0;
+}
+
+uint32_t mciSendStringA(const char *pszCommand, char *pszReturn, uint32_t uReturnSize, void *hwndCallback)
+{
+	(void)hwndCallback;
+	pthread_mutex_lock(&s_mutexSounds);
+	uint32_t uResult = SoundCommand(pszCommand, pszReturn, uReturnSize);
+	pthread_mutex_unlock(&s_mutexSounds);
+	return uResult;
 }
 
 /* ---- Serial port enumeration: no device is present ---- */
