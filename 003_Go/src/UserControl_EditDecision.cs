@@ -1,6 +1,7 @@
 #region	using directives
 
 using System;
+using System.Globalization;
 using System.Windows.Forms;
 using JalreNex;
 using VelnoRa;
@@ -178,8 +179,10 @@ namespace Go
 				RTLHelp.RTLMessageBoxShow(MT.LU("UCED_E1"), MT.LU("MES_TB_FCDEC"));
 				return false;
 			}
+			// A number as the expressions read it: digits with a decimal point, and a sign.
 			float		f;
-			if (nType == FlowChartItem_Decision.OperandType.Number && !float.TryParse(str, out f))
+			if (nType == FlowChartItem_Decision.OperandType.Number &&
+				!float.TryParse(str, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out f))
 			{
 				RTLHelp.RTLMessageBoxShow(string.Format(MT.LU("UCED_E2"), str), MT.LU("MES_TB_FCDEC"));
 				return false;
