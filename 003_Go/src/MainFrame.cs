@@ -436,6 +436,7 @@ namespace Go
 			DS.m_delSoundPlay = new DS.Sound_PlayDelegate ( MainFrame_Sound_PlayHandler );
 			DS.m_delSoundStop = new DS.Sound_StopDelegate ( MainFrame_Sound_StopHandler );
 			DS.m_delIsPlaying = new DS.Sound_IsPlayingDelegate ( MainFrame_Sound_IsPlayingHandler );
+			DS.m_formMainFrame = this;
 
 			m_bFollowFlowCharts = false;
 
@@ -603,7 +604,7 @@ namespace Go
 			{
 				Stream isIco = asm.GetManifestResourceStream( "Go." + strIconName );
 				Icon icon32 = new Icon( isIco, 32, 32 );
-				isIco.Position = 0;
+				isIco = asm.GetManifestResourceStream( "Go." + strIconName );	// Icon( Stream ) may close the stream
 				Icon icon16 = new Icon( isIco, 16, 16 );
 				m_ilToolBar32.Images.Add( icon32 );
 				m_ilToolBar16.Images.Add( icon16 );
@@ -1342,7 +1343,7 @@ namespace Go
 						tsb.Enabled = false;
 					else
 						tsb.Enabled = true;
-					if( m_scFlowChart.FlowChartState == ScrollableControl_EditFlowChart.FlowChartStateType.Selection )
+					if( m_scFlowChart.FlowChartState == ScrollableControl_EditFlowChart.FlowChartStateType.SelectionMode )
 						tsb.Checked = true;
 					else
 						tsb.Checked = false;
