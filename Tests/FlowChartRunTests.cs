@@ -329,18 +329,20 @@ namespace Tests
 		}
 
 		[Theory]
-		[InlineData(FlowChartItem_Decision.DecisionType.InputOn, FlowChartItem_Decision.OperandType.Number, "1", "FCI_DEC_CPE1 4")]
-		[InlineData(FlowChartItem_Decision.DecisionType.Compare, FlowChartItem_Decision.OperandType.Sensor, "5", "FCI_DEC_CPE2 4")]
-		[InlineData(FlowChartItem_Decision.DecisionType.Compare, FlowChartItem_Decision.OperandType.Number, "256", "FCI_DEC_CPE3")]
-		[InlineData(FlowChartItem_Decision.DecisionType.Compare, FlowChartItem_Decision.OperandType.Variable, "Z", "FCI_DEC_CPE4")]
+		[InlineData(FlowChartItem_Decision.DecisionType.InputOn, FlowChartItem_Decision.OperandType.Variable, "X", "1", "FCI_DEC_CPE1 4")]
+		[InlineData(FlowChartItem_Decision.DecisionType.Compare, FlowChartItem_Decision.OperandType.Sensor, "5", "1", "FCI_DEC_CPE2 4")]
+		[InlineData(FlowChartItem_Decision.DecisionType.Compare, FlowChartItem_Decision.OperandType.Variable, "X", "256", "FCI_DEC_CPE3")]
+		[InlineData(FlowChartItem_Decision.DecisionType.Compare, FlowChartItem_Decision.OperandType.Variable, "Z", "1", "FCI_DEC_CPE4")]
+		[InlineData(FlowChartItem_Decision.DecisionType.Compare, FlowChartItem_Decision.OperandType.Number, "1", "1", "FCI_DEC_CPE5")]
 		public void Decision_CompileWhatTheBoxCannotDo_IsAnError(FlowChartItem_Decision.DecisionType nType,
-			FlowChartItem_Decision.OperandType nTypeB, string strB, string strError)
+			FlowChartItem_Decision.OperandType nTypeA, string strA, string strB, string strError)
 		{
 			MT.InitialiseMessageStringsFromProgram(new string[] { "FCI_DEC_CPE1", "FCI_DEC_CPE1 {0}", "FCI_DEC_CPE2", "FCI_DEC_CPE2 {0}",
-				"FCI_DEC_CPE3", "FCI_DEC_CPE3", "FCI_DEC_CPE4", "FCI_DEC_CPE4" });
-			FlowChartItem_Decision.DecisionParameters	dp = Compare(FlowChartItem_Decision.OperandType.Variable, "X",
-				FlowChartItem_Decision.CompareType.Equal, nTypeB, strB);
+				"FCI_DEC_CPE3", "FCI_DEC_CPE3", "FCI_DEC_CPE4", "FCI_DEC_CPE4", "FCI_DEC_CPE5", "FCI_DEC_CPE5" });
+			FlowChartItem_Decision.DecisionParameters	dp = Compare(nTypeA, strA,
+				FlowChartItem_Decision.CompareType.Equal, FlowChartItem_Decision.OperandType.Number, strB);
 			dp.m_nFCType = nType;
+			// input 5 of a box with 4 inputs
 			dp.m_strInput = "5";
 
 			Assert.Empty(Decision(dp).GetCompileInfo(Box(4), true));

@@ -415,8 +415,8 @@ namespace Go
 		/// <summary>
 		/// A test compiles to a branch to the Yes item followed by a branch always to the No
 		/// item. The box offers BranchIfIPOn for inputs 1 to 8, and for a comparison the loads of
-		/// A and B (a constant 0 to 255, X, Y or sensor 1 to 4) and BranchAeqB/AltB/AgtB. On an
-		/// error DS.m_strErrorString is set.
+		/// A and B (X, Y, sensor 1 to 4, and for B a constant 0 to 255) and BranchAeqB/AltB/AgtB.
+		/// On an error DS.m_strErrorString is set.
 		/// </summary>
 		public override ArrayList GetCompileInfo(ControlDHGProtocol cdhg, bool bIsStart)
 		{
@@ -470,14 +470,19 @@ namespace Go
 			{
 			case OperandType.Number:
 				{
+					// Only B takes a constant byte; A's constant opcodes are those of its other
+					// loads.
+					if (bIntoA)
+					{
+						DS.m_strErrorString = MT.LU("FCI_DEC_CPE5");
+						return null;
+					}
 					int		n;
 					if (!int.TryParse(str, out n) || n < 0 || n > 255)
 					{
 						DS.m_strErrorString = MT.LU("FCI_DEC_CPE3");
 						return null;
 					}
-					if (bIntoA)
-						return new CI_ConstG1(CompileInfo.Instr.LetAeqConst, this, (byte)n);
 					return new CI_ConstG2(CompileInfo.Instr.LetBeqConst, this, (byte)n);
 				}
 			case OperandType.Variable:
