@@ -3,7 +3,7 @@ LimitToDownload=0
 FlowChartGrid=1
 FlowChartScale=1
 MapScale=1
-TextPitch=1
+TextPitch=10
 GridSize=5
 StartNumber=1
 [FlowCharts]
