@@ -2,7 +2,7 @@
 LimitToDownload=0
 FlowChartGrid=1
 FlowChartScale=1
-MapScale=1
+MapScale=0
 TextPitch=10
 GridSize=5
 StartNumber=1
