@@ -94,6 +94,7 @@ namespace Tests
 		[Fact]
 		public void LanguageChosenAmongFolders()
 		{
+			MainFrameHarness.ResetLanguages();
 			AppDataStore.SetLocation("HKEY_CURRENT_USER\\Software\\GoTests\\JalreNex");
 			AppDataStore.Set("Language", "");
 			string strDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());

@@ -33,9 +33,7 @@ namespace Tests
 			AppDataStore.Set("Level", "1");
 			AppDataStore.Set("Language", "English");
 
-			// LanguageObjects keeps what Init found; start from no folders, as a new program does.
-			typeof(LanguageObjects).GetField("m_alOptions", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new ArrayList());
-			typeof(LanguageObjects).GetField("m_nCurrent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
+			ResetLanguages();
 			Directory.SetCurrentDirectory(m_strDir);
 			// As Program.Main sets them: the start folder, and the demo setting.
 			Type typeProgram = typeof(MainFrame).Assembly.GetType("Go.Program");
@@ -60,6 +58,15 @@ namespace Tests
 			Stop();
 			m_mf.Close();
 			Pump(200);
+		}
+
+		/// <summary>
+		/// LanguageObjects keeps what Init found; start from no folders, as a new program does.
+		/// </summary>
+		public static void ResetLanguages()
+		{
+			typeof(LanguageObjects).GetField("m_alOptions", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new ArrayList());
+			typeof(LanguageObjects).GetField("m_nCurrent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
 		}
 
 		#region Driving the program
@@ -137,9 +144,12 @@ namespace Tests
 			Pump(100);
 		}
 
+		/// <summary>
+		/// Stops a run that goes on or is paused (paused, DS.m_bRunning is false).
+		/// </summary>
 		public void Stop()
 		{
-			if (DS.m_bRunning || DS.m_bSingleStep)
+			if (Field("m_nProgState").ToString() != "Stopped")
 				Toolbar("Stop");
 			PumpUntil(() => !DS.m_bRunning, 2000);
 		}
