@@ -224,6 +224,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ClickOnABlockSelectsItAndShowsItsPanel()
+		{
+			// The Output block stands at 40,30 mm; a click 15,7 mm into it, in pixels.
+			Control sc = (Control)m_h.Field("m_scFlowChart");
+			float fPixelsPerMm;
+			using (System.Drawing.Graphics g = sc.CreateGraphics())
+				fPixelsPerMm = g.DpiX / 25.4f;
+			Mouse(sc, "OnMouseDown", (int)(55 * fPixelsPerMm), (int)(37 * fPixelsPerMm));
+			Mouse(sc, "OnMouseUp", (int)(55 * fPixelsPerMm), (int)(37 * fPixelsPerMm));
+			MainFrameHarness.Pump(100);
+			Assert.Equal(new object[] { Chart(0).m_alFCI[1] }, Chart(0).m_alSelectedFCItems.ToArray());
+			Assert.True(((Control)m_h.Field("m_ucEdit_Output")).Visible);
+		}
+
+		[Fact]
 		public void CopyAndPastePlacesLinkedClonesWithAClick()
 		{
 			Control sc = (Control)m_h.Field("m_scFlowChart");

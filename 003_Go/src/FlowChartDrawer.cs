@@ -499,7 +499,7 @@ namespace Go
             g.ScaleTransform(m_fScale, m_fScale);
 
             Point[] pt = new Point[] { new Point(szFc) };
-            g.TransformPoints(CoordinateSpace.Device, CoordinateSpace.World, pt);
+            TransformPoints(g, CoordinateSpace.Device, CoordinateSpace.World, pt);
 
             g.Dispose();
 
@@ -560,7 +560,7 @@ namespace Go
             PointF[] pt = new PointF[] { (PointF)m_scDrawingSurface.AutoScrollPosition, new PointF(sizeDrawArea.Width, sizeDrawArea.Height) };
 
             pt[0].X = pt[0].X + m_rectPosOnParent.X;
-            g.TransformPoints(CoordinateSpace.World, CoordinateSpace.Device, pt);
+            TransformPoints(g, CoordinateSpace.World, CoordinateSpace.Device, pt);
             g.TranslateTransform(pt[0].X, pt[0].Y);
 
             SizeF szDest;
@@ -588,7 +588,7 @@ namespace Go
 
             PointF[] pt = new PointF[] { (PointF)m_scDrawingSurface.AutoScrollPosition };
             pt[0].X = pt[0].X + m_rectPosOnParent.X;
-            g.TransformPoints(CoordinateSpace.World, CoordinateSpace.Device, pt);
+            TransformPoints(g, CoordinateSpace.World, CoordinateSpace.Device, pt);
             g.TranslateTransform(pt[0].X, pt[0].Y);
 
             RectangleF rectOn = new RectangleF(new PointF(0, 0), FlowChart.GetSizeMM(m_fcCurrent));
@@ -611,7 +611,7 @@ namespace Go
             PointF[] pt = new PointF[] { (PointF)m_scDrawingSurface.AutoScrollPosition };
             Point ptPosOnParent = m_rectPosOnParent.Location;
             pt[0].X = pt[0].X + ptPosOnParent.X;
-            g.TransformPoints(CoordinateSpace.World, CoordinateSpace.Device, pt);
+            TransformPoints(g, CoordinateSpace.World, CoordinateSpace.Device, pt);
             g.TranslateTransform(pt[0].X, pt[0].Y);
         }
         /// <summary>
@@ -631,7 +631,7 @@ namespace Go
             pts[0].X = pts[0].X - m_rectPosOnParent.X + -m_scDrawingSurface.AutoScrollPosition.X;
             pts[0].Y = pts[0].Y - m_rectPosOnParent.Y + -m_scDrawingSurface.AutoScrollPosition.Y;
 
-            g.TransformPoints(CoordinateSpace.World, CoordinateSpace.Device, pts);
+            TransformPoints(g, CoordinateSpace.World, CoordinateSpace.Device, pts);
             return pts[0];
 
         }
@@ -644,7 +644,7 @@ namespace Go
             g.ScaleTransform(m_fScale, m_fScale);
 
             PointF[] pts = new PointF[] { ptf };
-            g.TransformPoints(CoordinateSpace.Device, CoordinateSpace.World, pts);
+            TransformPoints(g, CoordinateSpace.Device, CoordinateSpace.World, pts);
             pts[0].X = pts[0].X + m_rectPosOnParent.X - -m_scDrawingSurface.AutoScrollPosition.X;
             pts[0].Y = pts[0].Y + m_rectPosOnParent.Y - -m_scDrawingSurface.AutoScrollPosition.Y;
 
@@ -664,7 +664,7 @@ namespace Go
             g.ScaleTransform(m_fScale, m_fScale);
 
             PointF[] pts = new PointF[] { ptf };
-            g.TransformPoints(CoordinateSpace.Device, CoordinateSpace.World, pts);
+            TransformPoints(g, CoordinateSpace.Device, CoordinateSpace.World, pts);
             pts[0].X = pts[0].X + m_rectPosOnParent.X;
             pts[0].Y = pts[0].Y + m_rectPosOnParent.Y;
 
@@ -681,9 +681,31 @@ namespace Go
             g.ScaleTransform(m_fScale, m_fScale);
 
             PointF[] pts = new PointF[] { (PointF)szf };
-            g.TransformPoints(CoordinateSpace.Device, CoordinateSpace.World, pts);
+            TransformPoints(g, CoordinateSpace.Device, CoordinateSpace.World, pts);
 
             return new Size((int)Math.Round((double)pts[0].X, MidpointRounding.AwayFromZero), (int)Math.Round((double)pts[0].Y, MidpointRounding.AwayFromZero));
+        }
+
+        /// <summary>
+        /// Graphics.TransformPoints between world and device space, worked out from the world
+        /// transform, the page scale and the millimetre page unit every caller here sets (Mono's
+        /// libgdiplus does not transform the points).
+        /// </summary>
+        private static Matrix WorldToDevice(Graphics g, CoordinateSpace csDest)
+        {
+            Matrix m = g.Transform;
+            m.Scale(g.PageScale * g.DpiX / 25.4f, g.PageScale * g.DpiY / 25.4f, MatrixOrder.Append);
+            if (csDest == CoordinateSpace.World)
+                m.Invert();
+            return m;
+        }
+        private static void TransformPoints(Graphics g, CoordinateSpace csDest, CoordinateSpace csSrc, PointF[] pts)
+        {
+            WorldToDevice(g, csDest).TransformPoints(pts);
+        }
+        private static void TransformPoints(Graphics g, CoordinateSpace csDest, CoordinateSpace csSrc, Point[] pts)
+        {
+            WorldToDevice(g, csDest).TransformPoints(pts);
         }
     }
 }
