@@ -2111,6 +2111,10 @@ namespace Go
 			catch
 			{
 				// oh well nevermind.
+				// Mono's dialog has no such field: the first button of its ToolBar prints.
+				foreach( Control c in m_predlg.Controls )
+					if( c is ToolBar )
+						( (ToolBar)c ).Buttons[ 0 ].Enabled = false;
 			}
 
 		}
