@@ -58,6 +58,8 @@ namespace Tests
 		public void Dispose()
 		{
 			Stop();
+			// Mono does not close owned forms with their owner: the Ace window would stay open.
+			((Form)Field("m_formFlash")).Dispose();
 			m_mf.Close();
 			Pump(200);
 		}
