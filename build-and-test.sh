@@ -5,4 +5,4 @@ cd "$(dirname "$0")"
 dotnet build Go.slnx -c Debug
 RUNNER="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 cd Tests/bin/Debug/net48
-MONO_IOMAP=all mono "$RUNNER" Tests.dll -noshadow "$@"
+MONO_IOMAP=all timeout 1200 mono "$RUNNER" Tests.dll -noshadow "$@"
