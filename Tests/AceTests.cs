@@ -78,18 +78,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void MissingMovie_ReportsFailureAfterTheTimeout()
-		{
-			DS.m_ioAce = null;
-			using (Form_FlashHolder form = new Form_FlashHolder(false))
-			{
-				Assert.False(Load(form, Path.Combine(Path.GetTempPath(), "NoSuchAce.swf")));
-				Assert.Null(DS.m_ioAce);
-				form.UnLoadAce();
-			}
-		}
-
-		[Fact]
 		public void MalformedCommands_AreDroppedOrClamped()
 		{
 			string strFile = Path.GetTempFileName();

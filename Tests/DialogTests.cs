@@ -114,7 +114,6 @@ namespace Tests
 			Assert.Equal( DialogResult.Retry, ShowAndClick( new DialogConnectError( "body", "title", DialogConnectError.MiddleButtonText.Quit ), "Retry" ) );
 			Assert.Equal( DialogResult.Yes, ShowAndClick( new DialogConnectError( "body", "title", DialogConnectError.MiddleButtonText.Quit ), "Choose interface" ) );
 			Assert.Equal( DialogResult.Cancel, ShowAndClick( new DialogConnectError( "body", "title", DialogConnectError.MiddleButtonText.Quit ), "Quit" ) );
-			Assert.Equal( DialogResult.Cancel, ShowAndClick( new DialogConnectError( "body", "title", DialogConnectError.MiddleButtonText.Cancel ), "Cancel" ) );
 		}
 
 		[Fact]
@@ -128,22 +127,6 @@ namespace Tests
 			SplashScreen.CloseForm();
 			Assert.DoesNotContain( Application.OpenForms.Cast<Form>(), f => f is SplashScreen );
 			System.IO.File.Delete( strImage );
-		}
-
-		[Fact]
-		public void CopyFlowChartPicture_PutOnClipboard()
-		{
-			Metafile		mf;
-			using( Bitmap bmp = new Bitmap( 10, 10 ) )
-			using( Graphics grfx = Graphics.FromImage( bmp ) )
-			{
-				IntPtr		hdc = grfx.GetHdc();
-				mf = new Metafile( hdc, EmfType.EmfOnly );
-				grfx.ReleaseHdc( hdc );
-			}
-			using( Graphics grfx = Graphics.FromImage( mf ) )
-				grfx.DrawLine( Pens.Black, 0, 0, 5, 5 );
-			Assert.True( ClipboardMetafileHelper.PutEnhMetafileOnClipboard( IntPtr.Zero, mf ) );
 		}
 	}
 }

@@ -21,7 +21,7 @@ namespace Tests
 		public MainFrameRunTests(MainFrameHarness h)
 		{
 			m_h = h;
-			StopRun();
+			m_h.Stop();
 			m_h.Open(m_h.m_strExample);
 			for (int n = 0; n < DS.m_ioMaster.abOut.Length; n++)
 				DS.m_ioMaster.abOut[n] = false;
@@ -49,16 +49,6 @@ namespace Tests
 			object uc = m_h.Field("m_ucIO");
 			BMCheckBox[] abm = (BMCheckBox[])Get(uc, "m_abmOutputs");
 			return abm[(int)Get(uc, "m_nNumOutputs") - n].Checked;
-		}
-
-		/// <summary>
-		/// Stops a run that goes on or is paused (paused, DS.m_bRunning is false).
-		/// </summary>
-		private void StopRun()
-		{
-			if (State != "Stopped")
-				m_h.Toolbar("Stop");
-			Assert.Equal("Stopped", State);
 		}
 
 		/// <summary>
@@ -134,7 +124,7 @@ namespace Tests
 			// the procedure call moves into Flash's start
 			Step();
 			Assert.Same(Chart(1).m_alFCI[0], Thread0.CurrentItem);
-			StopRun();
+			m_h.Stop();
 		}
 
 		[Fact]
@@ -156,7 +146,7 @@ namespace Tests
 			m_h.Toolbar("PauseOff");
 			Assert.True(DS.m_bRunning);
 			Assert.True(MainFrameHarness.PumpUntil(() => Thread0.CurrentItem != fcib, 2000));
-			StopRun();
+			m_h.Stop();
 		}
 
 		[Fact]
@@ -173,7 +163,7 @@ namespace Tests
 			m_h.Toolbar("PauseOff");
 			Assert.True(MainFrameHarness.PumpUntil(() => State == "Paused" && DS.m_slVars["X"] == 1f, 5000));
 			Assert.Same(fcibMake, Thread0.CurrentItem);
-			StopRun();
+			m_h.Stop();
 			// with the menu setting off the breakpoint is passed by
 			m_h.Menu("DUseBP");
 			try
@@ -322,7 +312,7 @@ namespace Tests
 			}
 			finally
 			{
-				StopRun();
+				m_h.Stop();
 				m_h.Menu("DFollowFlowchart");
 			}
 		}

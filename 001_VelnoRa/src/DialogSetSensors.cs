@@ -25,8 +25,9 @@ namespace VelnoRa
 			InitializeComponent();
 
 			this.Text = MT.LU("C_DS_TITLE");
-			m_acbTypes = new ComboBox[anTypes.Length];
-			for (int i = 0; i < anTypes.Length; i++)
+			// SetCalibrations takes back the first four sensors' types only.
+			m_acbTypes = new ComboBox[Math.Min(anTypes.Length, 4)];
+			for (int i = 0; i < m_acbTypes.Length; i++)
 			{
 				Label lbl = new Label();
 				lbl.Location = new System.Drawing.Point(12, 15 + i * 27);
@@ -44,7 +45,7 @@ namespace VelnoRa
 				this.Controls.Add(m_acbTypes[i]);
 			}
 			// The buttons go below the last sensor.
-			m_btnOK.Top = 20 + anTypes.Length * 27;
+			m_btnOK.Top = 20 + m_acbTypes.Length * 27;
 			m_btnCancel.Top = m_btnOK.Top;
 			this.ClientSize = new System.Drawing.Size(this.ClientSize.Width, m_btnOK.Bottom + 12);
 		}

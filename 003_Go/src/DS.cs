@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using JalreNex;
@@ -205,6 +206,22 @@ namespace Go
 		}
 
 		/// <summary>
+		/// Whether an expression can be worked out when the block runs. Variables have their values
+		/// only then (a Make block may make them), so each name stands for a number here;
+		/// m_strErrorString is left as it was.
+		/// </summary>
+		public static bool ExpressionCheck(string strExpr)
+		{
+			float		f;
+			string		strErrorBefore = m_strErrorString;
+			m_strErrorString = null;
+			ExpressionEval(out f, Regex.Replace(strExpr, @"\p{L}[\p{L}\p{Nd}_]*", " 1 "), EvalMode.RunTime);
+			bool		bWorks = m_strErrorString == null;
+			m_strErrorString = strErrorBefore;
+			return bWorks;
+		}
+
+		/// <summary>
 		/// The next character after any spaces, or '\0' at the end.
 		/// </summary>
 		private static char Expr_Peek(string str, ref int nPos)
@@ -351,7 +368,6 @@ namespace Go
 		public static Sound_IsPlayingDelegate	m_delIsPlaying;
 
 		/// <summary>The form given to Sound_StartProgram: it gets the MM_MCINOTIFY messages.</summary>
-		private static Form							m_formSound;
 		/// <summary>The sound files opened for the run (case ignored) and the alias of each.</summary>
 		private static Dictionary<string, string>	m_dictSoundAlias = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		/// <summary>The aliases playing continuously: each is started again when it ends.</summary>
@@ -364,7 +380,6 @@ namespace Go
 		/// </summary>
 		public static bool Sound_StartProgram(Form form)
 		{
-			m_formSound = form;
 			foreach (FlowChart fc in m_alFlowCharts)
 			{
 				foreach (FlowChartItemBase fcib in fc.m_alFCI)
@@ -409,7 +424,7 @@ namespace Go
 			m_alstrSoundLoop.Remove(strAlias);
 			if (nSoundRepeat == SoundRepeat.Continuous)
 				m_alstrSoundLoop.Add(strAlias);
-			if (Win32.mciSendString("play " + strAlias + " from 0 notify", null, 0, m_formSound.Handle) != 0)
+			if (Win32.mciSendString("play " + strAlias + " from 0 notify", null, 0, m_formMainFrame.Handle) != 0)
 				m_strErrorString = MT.LU("DS_SOUND_RTE1");
 		}
 
@@ -445,7 +460,7 @@ namespace Go
 			foreach (string strAlias in m_alstrSoundLoop)
 			{
 				if (!Sound_IsPlaying(strAlias))
-					Win32.mciSendString("play " + strAlias + " from 0 notify", null, 0, m_formSound.Handle);
+					Win32.mciSendString("play " + strAlias + " from 0 notify", null, 0, m_formMainFrame.Handle);
 			}
 		}
 

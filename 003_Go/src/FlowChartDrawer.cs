@@ -701,11 +701,13 @@ namespace Go
         }
         private static void TransformPoints(Graphics g, CoordinateSpace csDest, CoordinateSpace csSrc, PointF[] pts)
         {
-            WorldToDevice(g, csDest).TransformPoints(pts);
+            using (Matrix m = WorldToDevice(g, csDest))
+                m.TransformPoints(pts);
         }
         private static void TransformPoints(Graphics g, CoordinateSpace csDest, CoordinateSpace csSrc, Point[] pts)
         {
-            WorldToDevice(g, csDest).TransformPoints(pts);
+            using (Matrix m = WorldToDevice(g, csDest))
+                m.TransformPoints(pts);
         }
     }
 }

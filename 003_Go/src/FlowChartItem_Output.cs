@@ -948,10 +948,10 @@ namespace Go
                 return;
             }
 
-            // Scout controllers get eight separate on or off instructions, one per bit with the
-            // low bit first. Other controllers take a single OUT instruction with the value as its
-            // byte.
-            if (cdhg.GetCapabilities().nCorrectID == ControlBase.ControlType.Contact)
+            // Controllers whose download has no binary commands get eight separate on or off
+            // instructions, one per bit with the low bit first. Other controllers take a single
+            // OUT instruction with the value as its byte.
+            if (!cdhg.GetCapabilities().bDLHasBinaryCommands)
             {
                 for (int i = 0; i < 8; i++)
                 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using JalreNex;
 
@@ -529,22 +528,15 @@ namespace Go
 		}
 
 		/// <summary>
-		/// A value passes when DS can work it out, as the block does when it runs. Variables have
-		/// their values only then (a Make block may make them), so each name stands for a number
-		/// here. A plain number must also lie in fMin..fMax. The error string is put back as it
-		/// was, as nothing runs here.
+		/// A value passes when DS can work it out as the block does when it runs; a plain number
+		/// must also lie in fMin..fMax.
 		/// </summary>
 		private bool CheckValue(string strValue, float fMin, float fMax, Control ctl)
 		{
 			float f;
-			string strErrorBefore = DS.m_strErrorString;
-			DS.m_strErrorString = null;
-			DS.ExpressionEval(out f, Regex.Replace(strValue, @"\p{L}[\p{L}\p{Nd}_]*", " 1 "), DS.EvalMode.RunTime);
-			bool bWorks = DS.m_strErrorString == null;
-			DS.m_strErrorString = strErrorBefore;
 
 			string strError = null;
-			if (!bWorks)
+			if (!DS.ExpressionCheck(strValue))
 				strError = string.Format(MT.LU("PAN_EDOUTP_E1B"), strValue);
 			else if (float.TryParse(strValue, NumberStyles.Float, CultureInfo.InvariantCulture, out f) && (f < fMin || f > fMax))
 				strError = string.Format(MT.LU("PAN_EDOUTP_E2B"), strValue, fMin, fMax);

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Globalization;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using JalreNex;
 
@@ -283,23 +282,16 @@ namespace Go
 		}
 
 		/// <summary>
-		/// A value passes when DS can work it out, as the block does when it runs. Variables have
-		/// their values only then (a Make block may make them), so each name stands for a number
-		/// here. A plain number must also be at least fMin. The error string is put back as it
-		/// was, as nothing runs here.
+		/// A value passes when DS can work it out as the block does when it runs; a plain number
+		/// must also be at least fMin.
 		/// </summary>
 		private bool CheckValue(Control ctl, float fMin)
 		{
 			float f;
 			string strValue = ctl.Text.Trim();
-			string strErrorBefore = DS.m_strErrorString;
-			DS.m_strErrorString = null;
-			DS.ExpressionEval(out f, Regex.Replace(strValue, @"\p{L}[\p{L}\p{Nd}_]*", " 1 "), DS.EvalMode.RunTime);
-			bool bWorks = DS.m_strErrorString == null;
-			DS.m_strErrorString = strErrorBefore;
 
 			string strError = null;
-			if (!bWorks)
+			if (!DS.ExpressionCheck(strValue))
 				strError = string.Format(MT.LU("PAN_EDPROC_E1B"), strValue);
 			else if (float.TryParse(strValue, NumberStyles.Float, CultureInfo.InvariantCulture, out f) && f < fMin)
 				strError = string.Format(MT.LU("PAN_EDPROC_E2B"), strValue, fMin);

@@ -125,11 +125,7 @@ uint32_t timeKillEvent(uint32_t uTimerID)
 	pSlot->bStop = 1;
 	pthread_t thread = pSlot->thread;
 	pthread_mutex_unlock(&s_mutexTimers);
-	/* A kill from inside the callback cannot wait for its own thread */
-	if (pthread_equal(thread, pthread_self()))
-		pthread_detach(thread);
-	else
-		pthread_join(thread, NULL);
+	pthread_join(thread, NULL);
 	pthread_mutex_lock(&s_mutexTimers);
 	pSlot->bUsed = 0;
 	pthread_mutex_unlock(&s_mutexTimers);
