@@ -14,14 +14,12 @@ namespace VelnoRa
 		/// The port as ControlHandler keeps it, e.g. \\.\COM1.
 		/// </summary>
 		private string					m_strPort;
-		private ControlHandler.PortType	m_nPortType;
 		#endregion
 
 		#region Constructor
 		public ControlDHGProtocol(Capabilities caps, string strPort, ControlHandler.PortType nPortType) : base(caps)
 		{
 			m_strPort = strPort;
-			m_nPortType = nPortType;
 		}
 		#endregion
 	}
