@@ -41,8 +41,8 @@ namespace Tests
 			typeProgram.GetField("m_nProgType").SetValue(null, Enum.Parse(typeProgram.GetNestedType("ProgType"), "Demo"));
 			LanguageObjects.Init(m_strDir);
 
-			m_strExample = Path.Combine(m_strDir, "Lights.go");
-			File.Copy(Path.Combine(m_strDir, "../../../../examples/Lights.go"), m_strExample, true);
+			m_strExample = Path.Combine(m_strDir, "Lights.Go");
+			File.Copy(Path.Combine(m_strDir, "../../../../examples/Lights.Go"), m_strExample, true);
 
 			// Any message box during the start is recorded and closed.
 			System.Windows.Forms.Timer timer = WhenShown<Form>(f => { m_strShownAtStart = f.Text; f.Close(); });

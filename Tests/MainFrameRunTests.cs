@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// The real MainFrame opening, running, stepping, pausing and editing examples/Lights.go through
+	/// The real MainFrame opening, running, stepping, pausing and editing examples/Lights.Go through
 	/// its own toolbar, menus and flowchart editor.
 	/// </summary>
 	[Collection("MainFrame")]
@@ -90,6 +90,13 @@ namespace Tests
 			Assert.Contains("Lights", strText);
 			Assert.Contains("Flash", strText);
 			Assert.Contains("X+1", strText);
+			// the block tools are enabled once the file is read, although set greyed before it, as at the start
+			typeof(MainFrame).GetMethod("ClearAllData", c_bf).Invoke(m_h.m_mf, null);
+			m_h.m_mf.SetToolbarAndMenuState();
+			m_h.Open(m_h.m_strExample);
+			ToolStripItem[] atsb = (ToolStripItem[])m_h.Field("m_atsb");
+			foreach (string strTool in new[] { "OutputItem", "ProcessItem", "DecisionItem", "StopItem", "ConnectionLine", "TextTool" })
+				Assert.True(atsb[(int)Enum.Parse(typeof(MainFrame).GetNestedType("tsbutton", c_bf), strTool)].Enabled, strTool);
 		}
 
 		[Fact]

@@ -367,7 +367,6 @@ namespace Go
 		public static Sound_StopDelegate		m_delSoundStop;
 		public static Sound_IsPlayingDelegate	m_delIsPlaying;
 
-		/// <summary>The form given to Sound_StartProgram: it gets the MM_MCINOTIFY messages.</summary>
 		/// <summary>The sound files opened for the run (case ignored) and the alias of each.</summary>
 		private static Dictionary<string, string>	m_dictSoundAlias = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		/// <summary>The aliases playing continuously: each is started again when it ends.</summary>

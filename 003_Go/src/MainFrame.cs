@@ -2924,6 +2924,7 @@ namespace Go
 				if( string.Compare( strExt, ".go", true ) == 0 || string.Compare( strExt, ".ego", true ) == 0 )
 				{
 					GoOpen( strFileName );
+					SetToolbarAndMenuState();
 				}
 				else
 				{
