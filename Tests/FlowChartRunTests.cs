@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Diagnostics;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Windows.Forms;
 using Go;
 using JalreNex;
@@ -11,7 +13,7 @@ namespace Tests
 {
 	/// <summary>
 	/// Runs flowcharts the way MainFrame does: loaded from "FCI_...=" lines through SetLoadString
-	/// and stepped with ControlThread; and the Decision block and its edit panel.
+	/// and stepped by MainFrame's own SingleStepAllProcedures; and the Decision block and its edit panel.
 	/// </summary>
 	public class FlowChartRunTests
 	{
@@ -27,6 +29,7 @@ namespace Tests
 			DS.m_strErrorString = null;
 			DS.m_ftiErrorPtr = null;
 			DS.m_bSingleStep = false;
+			DS.m_bStopAll = false;
 			DS.m_ioMaster = new DS.IOData(8, 8, 4, 4);
 			DS.Vars_RunTimeInit();
 		}
@@ -62,62 +65,32 @@ namespace Tests
 			ct.m_ftiStartToUse = (FlowChartItemBase)fc.m_alFCI[0];
 			ct.m_bStartNeedsCopying = true;
 			ct.CurrentItem = null;
-			ct.m_bFollowThis = true;
 			DS.m_alControlThreads.Add(ct);
 			return ct;
 		}
 		/// <summary>
-		/// One pass of MainFrame.SingleStepAllProcedures; the chart it would show is noted in
-		/// m_alShown. False once every thread has ended or on an error.
+		/// Steps every thread with MainFrame.SingleStepAllProcedures until the run ends or an error stops
+		/// it. The window is not built: with its follow setting off the pass needs none of it. The threads
+		/// are not followed, so each change of chart is left flagged and noted here in m_alShown.
 		/// </summary>
-		bool StepAll()
+		void Run()
 		{
-			bool		bContinueRunning = false;
-			foreach (ControlThread ct in DS.m_alControlThreads)
+			MainFrame		mf = (MainFrame)FormatterServices.GetUninitializedObject(typeof(MainFrame));
+			GC.SuppressFinalize(mf);
+			MethodInfo		miStep = typeof(MainFrame).GetMethod("SingleStepAllProcedures",
+				BindingFlags.NonPublic | BindingFlags.Instance);
+			Stopwatch		sw = Stopwatch.StartNew();
+			while (!DS.m_bStopAll && DS.m_strErrorString == null)
 			{
-				if (!ct.m_bRunning) continue;
-				if (ct.m_bStartNeedsCopying)
-				{
-					ct.m_bStartNeedsCopying = false;
-					ct.CurrentItem = ct.m_ftiStartToUse;
-				}
-				else
-				{
-					FlowChartItemBase	fti = ct.CurrentItem;
-					if (!fti.CheckValidLinks())
-					{
-						DS.m_strErrorString = MT.LU("GEN_RTE1");
-						DS.m_ftiErrorPtr = fti;
-						return false;
-					}
-					Type		fctype = fti.GetType();
-					if (fctype == typeof(FlowChartItem_Decision)) ct.CurrentItem = FlowChartItem_Decision.SingleStep(ct, fti);
-					else if (fctype == typeof(FlowChartItem_Output)) ct.CurrentItem = FlowChartItem_Output.SingleStep(ct, fti);
-					else if (fctype == typeof(FlowChartItem_Process)) ct.CurrentItem = FlowChartItem_Process.SingleStep(ct, fti);
-					else if (fctype == typeof(FlowChartItem_Start)) ct.CurrentItem = FlowChartItem_Start.SingleStep(ct, fti);
-					else if (fctype == typeof(FlowChartItem_Stop)) ct.CurrentItem = FlowChartItem_Stop.SingleStep(ct, fti);
-
-					if (DS.m_strErrorString != null)
-					{
-						ct.CurrentItem = fti;
-						DS.m_ftiErrorPtr = fti;
-						return false;
-					}
-					if (ct.m_bFollowThis && ct.m_bFlowChartChanged)
+				miStep.Invoke(mf, null);
+				foreach (ControlThread ct in DS.m_alControlThreads)
+					if (ct.m_bFlowChartChanged)
 					{
 						ct.m_bFlowChartChanged = false;
 						m_alShown.Add(ct.CurrentItem);
 					}
-				}
-				if (ct.m_bRunning) bContinueRunning = true;
-			}
-			return bContinueRunning;
-		}
-		void Run()
-		{
-			Stopwatch		sw = Stopwatch.StartNew();
-			while (StepAll())
 				Assert.True(sw.ElapsedMilliseconds < 5000, "the flowchart did not end");
+			}
 		}
 		static float Var(string strName)
 		{
@@ -188,7 +161,7 @@ namespace Tests
 			Assert.Equal(3.0f, Var("X"));
 			Assert.Empty(ct.m_stack);
 			// The display follows into the procedure once, not on each repeat, and back.
-			Assert.Equal(new object[] { fcMain.m_alFCI[1], fcProc.m_alFCI[0], fcMain.m_alFCI[2] }, m_alShown.ToArray());
+			Assert.Equal(new object[] { fcMain.m_alFCI[0], fcProc.m_alFCI[0], fcMain.m_alFCI[2] }, m_alShown.ToArray());
 		}
 
 		[Fact]
