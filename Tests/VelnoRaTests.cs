@@ -56,11 +56,13 @@ namespace Tests
 			Assert.Equal("SimInterface16", AppDataStore.Get("Interface0"));
 			Assert.Equal("Yes", AppDataStore.Get("ShowIFAtStart0"));
 
-			// "show at start" brings the dialog back on the next start
+			// "show at start" brings the dialog back on the next start; changes cancelled there are not stored
 			bool bShown = false;
-			JalreNexTests.WhenShown<DialogInterface>(d => { bShown = true; d.DialogResult = DialogResult.Cancel; });
+			JalreNexTests.WhenShown<DialogInterface>(d => { bShown = true; d.InterfaceSelection = 0; d.bShowIFAtStartup = false; d.DialogResult = DialogResult.Cancel; });
 			new ControlHandler("0", "", s_anSims).SelectInterface(ControlHandler.ShowDialogue.ShowIfProblem);
 			Assert.True(bShown);
+			Assert.Equal("SimInterface16", AppDataStore.Get("Interface0"));
+			Assert.Equal("Yes", AppDataStore.Get("ShowIFAtStart0"));
 		}
 
 		[Fact]
@@ -119,6 +121,7 @@ namespace Tests
 					if (c is ComboBox) alcb.Add((ComboBox)c);
 				alcb[0].SelectedIndex = 2;
 				alcb[1].SelectedIndex = 4;
+				alcb[5].SelectedIndex = 2;
 				d.DialogResult = DialogResult.OK;
 			});
 			Assert.True(sim.SetCalibrations());
@@ -128,7 +131,7 @@ namespace Tests
 			Assert.Equal(new object[] { "Temperature", -10f, 110f }, new object[] { strName, fMin, fMax });
 			string[] astrLabels = new string[10];
 			sim.GetSensorLabels(ref astrLabels);
-			Assert.Equal(new string[] { "Temperature", "Rotation", "Percent", "Percent", "Percent", "Percent", "Percent", "Percent", null, null }, astrLabels);
+			Assert.Equal(new string[] { "Temperature", "Rotation", "Percent", "Percent", "Percent", "Temperature", "Percent", "Percent", null, null }, astrLabels);
 		}
 
 		[Fact]

@@ -129,7 +129,6 @@ namespace VelnoRa
 				if (String.Compare(value, "Yes", true) == 0)
 				{
 					m_bShowIFAtStart = true;
-					m_bShowDialogue = true;
 				}
 			}
 		}
@@ -252,8 +251,8 @@ namespace VelnoRa
 				m_nRegCopyPortType = PortType.ComPort;
 			}
 
-			//Now do dialogue if needed
-			if (eSD == ShowDialogue.ShowAlways || m_bShowDialogue)
+			//Now do dialogue if needed; m_bShowDialogue marks a configuration problem only
+			if (eSD == ShowDialogue.ShowAlways || m_bShowDialogue || m_bShowIFAtStart)
 			{
 				DialogInterface dlg = new DialogInterface();
 
@@ -325,6 +324,7 @@ namespace VelnoRa
                         
 					AppDataStore.Set("ShowIFAtStart" +  m_strMod, strValue);
 				}
+				dlg.Dispose();
 			}			
 			return res;
 		}

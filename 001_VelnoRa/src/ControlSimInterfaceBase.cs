@@ -71,11 +71,8 @@ namespace VelnoRa
 			dlg.GetNewSensors(out anTypes);
 
 			//Number to transfer across is minimum of sim interface & available sensors
-			for(int i = 0; i < Math.Min(m_anCalType.Length, 4); i++)
+			for(int i = 0; i < Math.Min(m_anCalType.Length, anTypes.Length); i++)
 			{
-				// Only the first four types are copied back, so sensors from index 4 up keep their
-				// previous type even on a 32-sensor box. This assumes the dialog hands back at
-				// least that many entries.
 				m_anCalType[i] = (CalTypes)anTypes[i];
 			}
 			return true;

@@ -25,8 +25,7 @@ namespace VelnoRa
 			InitializeComponent();
 
 			this.Text = MT.LU("C_DS_TITLE");
-			// SetCalibrations takes back the first four sensors' types only.
-			m_acbTypes = new ComboBox[Math.Min(anTypes.Length, 4)];
+			m_acbTypes = new ComboBox[anTypes.Length];
 			for (int i = 0; i < m_acbTypes.Length; i++)
 			{
 				Label lbl = new Label();
