@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using JalreNex;
@@ -126,6 +127,8 @@ namespace Tests
 			Assert.Equal("[MyDocuments]/Go/a.go", FileNamePortable.TranslateToPortableName(strReal));
 			Assert.Equal("/r/a", FileNamePortable.TranslateToRealNameSupplied("[X]a", "[X]", "/r"));
 			Assert.Equal("[X]/a", FileNamePortable.TranslateToPortableNameSupplied("/r/a", "/r", "[X]"));
+			// A sibling folder whose name starts with the same text is not the folder.
+			Assert.Equal("/rX/a", FileNamePortable.TranslateToPortableNameSupplied("/rX/a", "/r", "[X]"));
 		}
 
 		[Fact]
@@ -140,6 +143,28 @@ namespace Tests
 			ApplicationConfigStrings.ReadInValues(TempFile("// config\nJNTest_Key= a, b \n"));
 			Assert.Equal("a, b", ApplicationConfigStrings.Get("JNTest_Key"));
 			Assert.Null(ApplicationConfigStrings.Get("JNTest_None"));
+
+			// A second file read after a first of 65 entries (as many as AppConfig.txt holds) keeps them all.
+			FieldInfo fiMembers = typeof(ApplicationConfigStrings).GetField("m_aMembers", BindingFlags.NonPublic | BindingFlags.Static);
+			FieldInfo fiNext = typeof(ApplicationConfigStrings).GetField("m_nNextIndex", BindingFlags.NonPublic | BindingFlags.Static);
+			object aSaved = fiMembers.GetValue(null), nSaved = fiNext.GetValue(null);
+			fiMembers.SetValue(null, Array.CreateInstance(fiMembers.FieldType.GetElementType(), 130));
+			fiNext.SetValue(null, 0);
+			try
+			{
+				string strFirst = "";
+				for (int n = 0; n < 65; n++)
+					strFirst += "K" + n.ToString("00") + "=" + n + "\n";
+				ApplicationConfigStrings.ReadInValues(TempFile(strFirst));
+				ApplicationConfigStrings.ReadInValues(TempFile("L=x\n"));
+				Assert.Equal("0", ApplicationConfigStrings.Get("K00"));
+				Assert.Equal("x", ApplicationConfigStrings.Get("L"));
+			}
+			finally
+			{
+				fiMembers.SetValue(null, aSaved);
+				fiNext.SetValue(null, nSaved);
+			}
 		}
 
 		[Fact]

@@ -312,9 +312,10 @@ namespace JalreNex
 
         private static bool TranslateToPortableName_Individual(ref string strFilename, string strFind, string strPortablePattern)
         {
-            // Prefix test is textual, so "C:\Program FilesX\a" also matches "C:\Program Files" and
-            // becomes "[ProgramFiles]\X\a".
-            if (strFilename.Length > strFind.Length && strFilename.StartsWith(strFind, StringComparison.InvariantCultureIgnoreCase))
+            // The folder must end at a separator, so "C:\Program FilesX\a" does not match
+            // "C:\Program Files".
+            if (strFilename.Length > strFind.Length && strFilename.StartsWith(strFind, StringComparison.InvariantCultureIgnoreCase) &&
+                (Path.IsPathRooted(strFilename.Substring(strFind.Length)) || strFind.EndsWith(Path.DirectorySeparatorChar.ToString())))
             {
                 string strRemainder = strFilename.Substring(strFind.Length);
 
@@ -387,15 +388,15 @@ namespace JalreNex
                     }
                 }
             }
-            // Unused trailing slots are null and sort ahead of the entries; later calls append and
-            // re-sort the whole array.
-            Array.Sort(m_aMembers);
+            // Only the filled slots are sorted, so the unused null slots stay at the end, where
+            // later calls append before sorting again.
+            Array.Sort(m_aMembers, 0, m_nNextIndex);
         }
 
         public static string Get(string strIndex)
         {
             ConfigMember cm = new ConfigMember(strIndex, null);
-            int nPos = Array.BinarySearch(m_aMembers, cm);
+            int nPos = Array.BinarySearch(m_aMembers, 0, m_nNextIndex, cm);
             if (nPos < 0)
                 return null;
             else

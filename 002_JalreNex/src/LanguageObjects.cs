@@ -147,8 +147,12 @@ namespace JalreNex
 			dal.Current = m_nCurrent;
 			// On cancel the current language and the stored choice are left unchanged.
 			if (dal.ShowDialog() != DialogResult.OK)
+			{
+				dal.Dispose();
 				return false;
+			}
 			m_nCurrent = dal.Current;
+			dal.Dispose();
 			AppDataStore.Set("Language", ((Dirs)m_alOptions[m_nCurrent]).m_strLanguage);
 			return true;
 		}
