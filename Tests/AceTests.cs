@@ -58,7 +58,7 @@ namespace Tests
 				Assert.True(DS.m_ioAce.bInGroupChanged && DS.m_ioAce.bOutGroupChanged);
 				Assert.True(form.AceCoExist);
 
-				// Labels keep the channel number the movie writes; slots it leaves out are untouched.
+				// Labels go to the channel the movie numbers from 1; slots it leaves out are untouched.
 				string[] astrIn = new string[5];
 				astrIn[4] = "kept";
 				form.GetInputLabels(ref astrIn);
@@ -85,8 +85,8 @@ namespace Tests
 				"NumInputs,two",						// unparsable count becomes 0
 				"NumSensors,1",
 				"NumMotors,1",
-				"SensorCalibration0,Temp C 0 50 1",		// five fields: dropped
-				"SensorCalibration0,Temp C low 50 1 0.5",	// not a number: dropped
+				"SensorCalibration1,Temp C 0 50 1",		// five fields: dropped
+				"SensorCalibration1,Temp C low 50 1 0.5",	// not a number: dropped
 				"EndOfProperties",
 				"requestInput1,1",						// no input 1 now: ignored
 				"requestSensor1,120",					// clamped to the default maximum

@@ -204,6 +204,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Start_SaveAndLoad_KeepsPointDecimalsUnderACommaCulture()
+		{
+			System.Globalization.CultureInfo	ciSaved = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				FlowChartItem_Start		fcis = new FlowChartItem_Start(new System.Drawing.Point(-1, -1));
+				fcis.SetLoadString("10.5,20.25,-1,-1,Procedure,Flash".Split(','));
+				string		str;
+				fcis.GetSaveString(out str, new FlowChart());
+				Assert.Equal("FCI_Start=10.5,20.25,-1,-1,Procedure,Flash", str);
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = ciSaved;
+			}
+		}
+
+		[Fact]
 		public void Decision_InputOn_LeavesByTheAnswerSwitchYNChooses()
 		{
 			FlowChartItem_Decision.DecisionParameters	dp = new FlowChartItem_Decision.DecisionParameters(FlowChartItem_Decision.DecisionType.InputOn);

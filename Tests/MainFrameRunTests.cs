@@ -32,9 +32,9 @@ namespace Tests
 			return o.GetType().GetField(strName, c_bf).GetValue(o);
 		}
 
-		private static void Mouse(Control c, string strHandler, int nX, int nY)
+		private static void Mouse(Control c, string strHandler, int nX, int nY, MouseButtons mb = MouseButtons.Left)
 		{
-			c.GetType().GetMethod(strHandler, c_bf).Invoke(c, new object[] { new MouseEventArgs(MouseButtons.Left, 1, nX, nY, 0) });
+			c.GetType().GetMethod(strHandler, c_bf).Invoke(c, new object[] { new MouseEventArgs(mb, 1, nX, nY, 0) });
 		}
 
 		private FlowChart Chart(int n) { return (FlowChart)DS.m_alFlowCharts[n]; }
@@ -91,12 +91,25 @@ namespace Tests
 			Assert.Contains("Flash", strText);
 			Assert.Contains("X+1", strText);
 			// the block tools are enabled once the file is read, although set greyed before it, as at the start
+			Control map = (Control)m_h.Field("m_scMap");
+			System.Drawing.Rectangle[] arectStarts = (System.Drawing.Rectangle[])((ArrayList)Get(map, "m_alStartRects")).ToArray(typeof(System.Drawing.Rectangle));
+			Timer timerHover = (Timer)Get(map, "m_timer");
 			typeof(MainFrame).GetMethod("ClearAllData", c_bf).Invoke(m_h.m_mf, null);
+			// the map's cleared charts leave no start symbol to hover over
+			Mouse(map, "OnMouseMove", arectStarts[0].X + 1, arectStarts[0].Y + 1);
+			Assert.False(timerHover.Enabled);
 			m_h.m_mf.SetToolbarAndMenuState();
 			m_h.Open(m_h.m_strExample);
 			ToolStripItem[] atsb = (ToolStripItem[])m_h.Field("m_atsb");
 			foreach (string strTool in new[] { "OutputItem", "ProcessItem", "DecisionItem", "StopItem", "ConnectionLine", "TextTool" })
 				Assert.True(atsb[(int)Enum.Parse(typeof(MainFrame).GetNestedType("tsbutton", c_bf), strTool)].Enabled, strTool);
+
+			// hovering over the procedure's start symbol names the procedure, when the chart before it has no start block
+			Chart(0).m_alFCI.RemoveAt(0);
+			map.GetType().GetMethod("PostOpen").Invoke(map, null);
+			Mouse(map, "OnMouseMove", arectStarts[1].X + 1, arectStarts[1].Y + 1);
+			timerHover.Enabled = false;
+			Assert.Equal(1, Get(map, "m_nIndexToShow"));
 		}
 
 		[Fact]
@@ -233,6 +246,16 @@ namespace Tests
 			MainFrameHarness.Pump(100);
 			Assert.Equal(new object[] { Chart(0).m_alFCI[1] }, Chart(0).m_alSelectedFCItems.ToArray());
 			Assert.True(((Control)m_h.Field("m_ucEdit_Output")).Visible);
+
+			// deleting it from its right-click menu takes it out of the selection too
+			object fcibOutput = Chart(0).m_alFCI[1];
+			Mouse(sc, "OnMouseDown", (int)(55 * fPixelsPerMm), (int)(37 * fPixelsPerMm), MouseButtons.Right);
+			ContextMenuStrip cms = (ContextMenuStrip)Get(sc, "m_menuRightClick");
+			cms.Items[1].PerformClick();
+			cms.Close();
+			Assert.DoesNotContain(fcibOutput, Chart(0).m_alFCI.ToArray());
+			Assert.Empty(Chart(0).m_alSelectedFCItems);
+			DS.m_bDataDirty = false;
 		}
 
 		[Fact]

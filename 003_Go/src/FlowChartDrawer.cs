@@ -80,6 +80,7 @@ namespace Go
                     {
                         g.DrawLine(pn, 0, nY, rectOn.Width, nY);
                     }
+                    pn.Dispose();
                 }
             }
 
@@ -129,7 +130,7 @@ namespace Go
                 }
             }
 
-            // These pens and brushes are created on every call and are not disposed.
+            // These pens and brushes are created on every call and disposed once the lines are drawn.
             Pen pnNormal = new Pen(DS.m_colLine, 0.5f);
             Brush brushNormal = new SolidBrush(DS.m_colLine);
             Pen pnSelected = new Pen(DS.m_colSymbolSelected, 0.5f);
@@ -183,6 +184,10 @@ namespace Go
                 }
                 g.FillPolygon(brushUse, pts);
             }
+            pnNormal.Dispose();
+            brushNormal.Dispose();
+            pnSelected.Dispose();
+            brushSelected.Dispose();
 
             foreach (FlowChartItemBase fcib in fcThis.m_alFCI)
             {
@@ -451,12 +456,11 @@ namespace Go
             do
             {
                 bRecheck = false;
-                // The Rectangle height is given as the end Y, not the span length, so each tested
-                // span reaches further down than nYTo.
-                Rectangle rectCurr = new Rectangle(nRet, nYFrom, 1, nYTo);
+                // The Rectangle height is the span length, so each tested span ends at nYTo.
+                Rectangle rectCurr = new Rectangle(nRet, nYFrom, 1, nYTo - nYFrom);
                 foreach (LineClashInfo lci in m_alClashList)
                 {
-                    Rectangle rect2 = new Rectangle(lci.m_nX, lci.m_nYFrom, 1, lci.m_nYTo);
+                    Rectangle rect2 = new Rectangle(lci.m_nX, lci.m_nYFrom, 1, lci.m_nYTo - lci.m_nYFrom);
                     if (rect2.IntersectsWith(rectCurr))
                     {
                         // Runs to the same target may share a column, since they merge into one

@@ -179,6 +179,7 @@ namespace Go
 			Brush			brush = new SolidBrush(DS.m_colSymbolRunning);
 
 			DrawMiddle(g, brush);
+			brush.Dispose();
 		}
 		///********************************************************************************
 		/// Date:      07.07.2010 22:31
@@ -189,6 +190,7 @@ namespace Go
 			Brush			brush = new SolidBrush(DS.m_colSymbolNormal);
 
 			DrawMiddle(g, brush);
+			brush.Dispose();
 		}
 		///********************************************************************************
 		/// Date:      07.07.2010 12:53
@@ -299,6 +301,7 @@ namespace Go
 			RectangleF	rect = new RectangleF(ptfLoc, new SizeF(5.0f, 5.0f));
 			g.FillEllipse(Brushes.LightBlue, rect);
 			g.DrawEllipse(pen, rect);
+			pen.Dispose();
 			g.DrawString("B", DS.m_fontFCItems, Brushes.Red, ptfLoc.X + 1.0f, ptfLoc.Y + 0.9f);
 		}
 		///********************************************************************************

@@ -255,7 +255,7 @@ namespace Go
 			StringBuilder		sb = new StringBuilder();
 
 			sb.Append("FCI_Decision=");
-			sb.AppendFormat("{0},{1},", m_ptLocation.X, m_ptLocation.Y);
+			sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},", m_ptLocation.X, m_ptLocation.Y);
 			// IndexOf gives -1 for a missing link, which FixupLinks turns back into null.
 			int		nNext1 = fc.m_alFCI.IndexOf(m_fcibNext1);
 			int		nNext2 = fc.m_alFCI.IndexOf(m_fcibNext2);
@@ -272,8 +272,8 @@ namespace Go
 		/// </summary>
 		public override void SetLoadString(string[] strP)
 		{
-			m_ptLocation.X = float.Parse(strP[0]);
-			m_ptLocation.Y = float.Parse(strP[1]);
+			m_ptLocation.X = float.Parse(strP[0], System.Globalization.CultureInfo.InvariantCulture);
+			m_ptLocation.Y = float.Parse(strP[1], System.Globalization.CultureInfo.InvariantCulture);
 			m_nNext1PreFixup = int.Parse(strP[2]);
 			m_nNext2PreFixup = int.Parse(strP[3]);
 
@@ -323,6 +323,7 @@ namespace Go
 			}
 
 			DrawMiddle(g, brushBackground);
+			brushBackground.Dispose();
 
 			// The answer of each exit is written beside it: below the bottom exit and above the
 			// side exit.
@@ -364,6 +365,8 @@ namespace Go
 			// The text box keeps 3 units from the left and right corners.
 			g.DrawString(ParameterToString(m_parameters), DS.m_fontFCItems, Brushes.Black,
 				new RectangleF(m_ptLocation.X + 3.0f, m_ptLocation.Y, m_sizeItem.Width - 6.0f, m_sizeItem.Height), sf);
+			pen.Dispose();
+			sf.Dispose();
 		}
 
 		///********************************************************************************

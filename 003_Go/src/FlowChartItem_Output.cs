@@ -515,7 +515,7 @@ namespace Go
             StringBuilder sb = new StringBuilder();
 
             sb.Append("FCI_Output=");
-            sb.AppendFormat("{0},{1},", m_ptLocation.X, m_ptLocation.Y);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},", m_ptLocation.X, m_ptLocation.Y);
 
             // Links are saved as indexes into the flowchart's item list, and IndexOf gives -1 when
             // a link is unset. SetLoadString keeps these as pre-fixup indexes until the chart
@@ -564,8 +564,8 @@ namespace Go
         {
             // The fields are read in the order GetSaveString writes them. Entries are appended to
             // the existing lists, so this expects a freshly built item with empty lists.
-            m_ptLocation.X = (float)(float.Parse(strP[0]));
-            m_ptLocation.Y = (float)(float.Parse(strP[1]));
+            m_ptLocation.X = (float)(float.Parse(strP[0], System.Globalization.CultureInfo.InvariantCulture));
+            m_ptLocation.Y = (float)(float.Parse(strP[1], System.Globalization.CultureInfo.InvariantCulture));
 
             m_nNext1PreFixup = int.Parse(strP[2]);
             m_nNext2PreFixup = int.Parse(strP[3]);
@@ -686,6 +686,7 @@ namespace Go
 
             // If nBack is none of the four listed values, the brush stays null.
             DrawMiddle(g, b);
+            b.Dispose();
 
             if (m_bBreakPoint)
             {
@@ -727,6 +728,8 @@ namespace Go
             // The text box is inset by 2 units on each side, so the label stays inside the slanted
             // edges.
             g.DrawString(str, DS.m_fontFCItems, Brushes.Black, new RectangleF(m_ptLocation.X + 2, m_ptLocation.Y, m_sizeItem.Width - 4, m_sizeItem.Height), sf);
+            blackpen.Dispose();
+            sf.Dispose();
         }
 
         /// <summary>

@@ -178,8 +178,8 @@ namespace Go
                 Win32.QueryPerformanceFrequency(out lClockHz);
 
                 // Converts seconds to counter ticks. For example, 1.5 s at a 3,000,000 Hz
-                // frequency is 4,500,000 ticks past the start count. A negative fWaitSec cast to
-                // ulong does not give a sensible tick count.
+                // frequency is 4,500,000 ticks past the start count. A negative wait ends at once.
+                if (fWaitSec < 0) fWaitSec = 0;
                 ct.m_lWaitEnd = (ulong)(fWaitSec * (float)lClockHz) + lStartTime;
 
                 // Returning this same block keeps the thread polling it until the end time is
@@ -329,7 +329,7 @@ namespace Go
             StringBuilder sb = new StringBuilder();
 
             sb.Append("FCI_Process=");
-            sb.AppendFormat("{0},{1},", m_ptLocation.X, m_ptLocation.Y);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},", m_ptLocation.X, m_ptLocation.Y);
 
             // Find the index numbers of the "Next" shapes
             int nNext1 = fc.m_alFCI.IndexOf(m_fcibNext1);
@@ -351,8 +351,8 @@ namespace Go
         /// </summary>
         public override void SetLoadString(string[] strP)
         {
-            m_ptLocation.X = float.Parse(strP[0]);
-            m_ptLocation.Y = float.Parse(strP[1]);
+            m_ptLocation.X = float.Parse(strP[0], System.Globalization.CultureInfo.InvariantCulture);
+            m_ptLocation.Y = float.Parse(strP[1], System.Globalization.CultureInfo.InvariantCulture);
             // These raw indexes are turned back into block references once all blocks have been
             // loaded.
             m_nNext1PreFixup = int.Parse(strP[2]);
@@ -404,6 +404,7 @@ namespace Go
             }
 
             DrawMiddle(g, brushBackground);
+            brushBackground.Dispose();
 
             // Breakpoint stuff .. draw it outside and to the left
             if (m_bBreakPoint)
@@ -446,6 +447,8 @@ namespace Go
             sf.LineAlignment = StringAlignment.Center;
             sf.Alignment = StringAlignment.Center;
             g.DrawString(str, DS.m_fontFCItems, Brushes.Black, new RectangleF(m_ptLocation, m_sizeItem), sf);
+            pen.Dispose();
+            sf.Dispose();
         }
         // ---------------------------------------
         // TEST functions

@@ -89,7 +89,7 @@ namespace Go
 		{
 			StringBuilder strb = new StringBuilder();
 			strb.Append( "FCI_Start=" );
-			strb.AppendFormat( "{0},{1},", m_ptLocation.X, m_ptLocation.Y );
+			strb.AppendFormat( System.Globalization.CultureInfo.InvariantCulture, "{0},{1},", m_ptLocation.X, m_ptLocation.Y );
 			// IndexOf gives -1 when the next block is null or not in the list.
 			int n1 = fc.m_alFCI.IndexOf(m_fcibNext1);
 			int n2 = fc.m_alFCI.IndexOf(m_fcibNext2);
@@ -103,8 +103,8 @@ namespace Go
 		public override void SetLoadString( string[] strP )
 		{
 			// The field order must match GetSaveString: x, y, next1, next2, type, name.
-			m_ptLocation.X = float.Parse( strP[0] );
-			m_ptLocation.Y = float.Parse( strP[1] );
+			m_ptLocation.X = float.Parse( strP[0], System.Globalization.CultureInfo.InvariantCulture );
+			m_ptLocation.Y = float.Parse( strP[1], System.Globalization.CultureInfo.InvariantCulture );
 			// These are list indexes, not blocks; they are kept for a later step to turn into
 			// references.
 			m_nNext1PreFixup = int.Parse( strP[2] );
@@ -123,6 +123,7 @@ namespace Go
 				b = new SolidBrush( DS.m_colSymbolStart );
 			
 			DrawMiddle( g, b );
+			b.Dispose();
 		}
 
 		public override string GetProcedureString()

@@ -132,6 +132,7 @@ namespace Go
 			// The fill colour is the only thing that changes with state; the outline and label are
 			// drawn the same way for every state.
 			DrawMiddle(g, brushIndicator);
+			brushIndicator.Dispose();
 
 			// The marker is drawn 7.5 units to the left of the item, outside its hit-test
 			// rectangle.
@@ -204,6 +205,8 @@ namespace Go
 			sf.Alignment = StringAlignment.Center;
 			g.DrawString(strLabel, DS.m_fontFCItems, brushFont,
 							new RectangleF(m_ptLocation, m_sizeItem), sf);
+			pen.Dispose();
+			sf.Dispose();
 		}
 		///**********************************************************************************************
 		/// HitTest

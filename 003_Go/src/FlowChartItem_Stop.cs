@@ -152,7 +152,7 @@ namespace Go
 			StringBuilder		sb = new StringBuilder();
 
 			sb.Append("FCI_Stop=");
-			sb.AppendFormat("{0},{1},", m_ptLocation.X, m_ptLocation.Y);
+			sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},", m_ptLocation.X, m_ptLocation.Y);
 			// Links are saved as list indexes; IndexOf gives -1 for a null or missing link, which
 			// FixupLinks turns back into null.
 			int		nNext1 = fc.m_alFCI.IndexOf(m_fcibNext1);
@@ -166,8 +166,8 @@ namespace Go
 		}
 		public override void SetLoadString(string[] strP)
 		{
-			m_ptLocation.X = float.Parse(strP[0]);
-			m_ptLocation.Y = float.Parse(strP[1]);
+			m_ptLocation.X = float.Parse(strP[0], System.Globalization.CultureInfo.InvariantCulture);
+			m_ptLocation.Y = float.Parse(strP[1], System.Globalization.CultureInfo.InvariantCulture);
 			// Indexes are kept until FixupLinks runs, because the linked items may not be loaded
 			// yet.
 			m_nNext1PreFixup = int.Parse(strP[2]);

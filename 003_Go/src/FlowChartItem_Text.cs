@@ -106,10 +106,10 @@ namespace Go
 			StringBuilder sb = new StringBuilder();
 			sb.Append("FCI_Text=");
 
-			sb.AppendFormat("{0},{1},",
+			sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},",
 				m_sizeItem.Width, m_sizeItem.Height);
 
-			sb.AppendFormat("{0},{1},",
+			sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},",
 				m_ptLocation.X, m_ptLocation.Y);
 
 			// IndexOf gives -1 when a successor is absent, and that -1 is saved as is.
@@ -130,11 +130,11 @@ namespace Go
 		/// </summary>
 		public override void SetLoadString(string[] strP)
 		{
-			m_sizeItem.Width = float.Parse(strP[0]);
-			m_sizeItem.Height = float.Parse(strP[1]);
+			m_sizeItem.Width = float.Parse(strP[0], System.Globalization.CultureInfo.InvariantCulture);
+			m_sizeItem.Height = float.Parse(strP[1], System.Globalization.CultureInfo.InvariantCulture);
 
-			m_ptLocation.X = float.Parse(strP[2]);
-			m_ptLocation.Y = float.Parse(strP[3]);
+			m_ptLocation.X = float.Parse(strP[2], System.Globalization.CultureInfo.InvariantCulture);
+			m_ptLocation.Y = float.Parse(strP[3], System.Globalization.CultureInfo.InvariantCulture);
 
 			// These are list indexes only; they must be turned into item references after all
 			// items are loaded.
@@ -211,6 +211,8 @@ namespace Go
 			StringFormat sf = new StringFormat();
 			sf.LineAlignment = StringAlignment.Center;
 			g.DrawString(m_parameters.m_strText, DS.m_fontFCItems, Brushes.Black, rectD, sf);
+			pen.Dispose();
+			sf.Dispose();
 		}
 
 		// this one is used for XOR stuff

@@ -266,6 +266,8 @@ namespace Go
 			m_alMotorLabels.Clear();
 			m_alSensorLabels.Clear();
 			m_alCalibrations.Clear();
+			// The start height goes back to its default, so the debug panel is not added twice.
+			m_nAceStartHeight = 480;
 			axShockwaveFlash1.SetVariable("getDetails", "");
 			axShockwaveFlash1.SetVariable("standAlone", "false");
 			m_timerLoadAce.Start();
@@ -834,10 +836,8 @@ namespace Go
 		private void AddInputLabel(string strCommand, string strParam)
 		{
 			int nChan = GetChannelFromCommand(strCommand, 10, Int32.MaxValue);
-			// This makes the stored label channel the number written in the command, so
-			// "InputLabel3" is stored as 3. Passing Int32.MaxValue as the size removes the upper
-			// range check.
-			++nChan;	// GetChannelFromCommand converts to a zero-based index
+			// Channels are numbered from 1 as in the request commands, so "InputLabel3" is stored as
+			// index 2. Passing Int32.MaxValue as the size removes the upper range check.
 			if (nChan < 0)
 			{
 				return;
@@ -849,7 +849,6 @@ namespace Go
 		private void AddOutputLabel(string strCommand, string strParam)
 		{
 			int nChan = GetChannelFromCommand(strCommand, 11, Int32.MaxValue);
-			++nChan;	// GetChannelFromCommand converts to a zero-based index
 			if (nChan < 0)
 			{
 				return;
@@ -861,7 +860,6 @@ namespace Go
 		private void AddSensorLabel(string strCommand, string strParam)
 		{
 			int nChan = GetChannelFromCommand(strCommand, 11, Int32.MaxValue);
-			++nChan;	// GetChannelFromCommand converts to a zero-based index
 			if (nChan < 0)
 			{
 				return;
@@ -874,7 +872,6 @@ namespace Go
 		{
 			// SensorCalibration1=Name Units Minimum Maximum Decimal_Places Step_Size
 			int nChan = GetChannelFromCommand(strCommand, 17, Int32.MaxValue);
-			++nChan;	// GetChannelFromCommand converts to a zero-based index
 			if (nChan < 0)
 			{
 				return;
@@ -925,7 +922,6 @@ namespace Go
 		private void AddMotorLabel(string strCommand, string strParam)
 		{
 			int nChan = GetChannelFromCommand(strCommand, 10, Int32.MaxValue);
-			++nChan;	// GetChannelFromCommand converts to a zero-based index
 			if (nChan < 0)
 			{
 				return;

@@ -2305,10 +2305,19 @@ namespace Go
 
 			m_alPrintInstructions.Clear();
 			// set the clipping region to the printer available area unless we open the page setup dialog
-			RectangleF			rectf = m_setdlg.PageSettings.Bounds;
-			Margins				mgs = m_setdlg.PageSettings.Margins;
-			// set it to the printable area, according to margins
-			rectf = new RectangleF( rectf.X + mgs.Left, rectf.Y + mgs.Right, rectf.Width - ( mgs.Left + mgs.Right ), rectf.Height - ( mgs.Top + mgs.Bottom ) );
+			RectangleF			rectf;
+			try
+			{
+				rectf = m_setdlg.PageSettings.Bounds;
+				Margins				mgs = m_setdlg.PageSettings.Margins;
+				// set it to the printable area, according to margins
+				rectf = new RectangleF( rectf.X + mgs.Left, rectf.Y + mgs.Right, rectf.Width - ( mgs.Left + mgs.Right ), rectf.Height - ( mgs.Top + mgs.Bottom ) );
+			}
+			catch( InvalidPrinterException )
+			{
+				RTLHelp.RTLMessageBoxShow( MT.LU( "PRINT_S3" ) );
+				return false;
+			}
 
 			// calculate the number of rows that can be shown on a page
 			int						nRows = (int)( rectf.Height / DS.m_fontText.Height );
@@ -2974,15 +2983,15 @@ namespace Go
 					}
 					else if( string.Compare( strType, "FlowChartScale", true ) == 0 )
 					{
-						m_scFlowChart.FCScale = float.Parse( astr[ 0 ] );
+						m_scFlowChart.FCScale = float.Parse( astr[ 0 ], System.Globalization.CultureInfo.InvariantCulture );
 					}
 					else if( string.Compare( strType, "MapScale", true ) == 0 )
 					{
-						m_scMap.FCScale = float.Parse( astr[ 0 ] );
+						m_scMap.FCScale = float.Parse( astr[ 0 ], System.Globalization.CultureInfo.InvariantCulture );
 					}
 					else if( string.Compare( strType, "TextPitch", true ) == 0 )
 					{
-						m_ucProcedure.FontPitch = float.Parse( astr[ 0 ] );
+						m_ucProcedure.FontPitch = float.Parse( astr[ 0 ], System.Globalization.CultureInfo.InvariantCulture );
 					}
 					else if( string.Compare( strType, "GridSize", true ) == 0 )
 					{
@@ -3121,9 +3130,9 @@ namespace Go
 					strDo = "0";
 				swriter.WriteLine( "FlowChartGrid=" + strDo );
 
-				swriter.WriteLine( "FlowChartScale=" + this.m_scFlowChart.FCScale.ToString() );
-				swriter.WriteLine( "MapScale=" + this.m_scMap.FCScale.ToString() );
-				swriter.WriteLine( "TextPitch=" + this.m_ucProcedure.FontPitch.ToString() );
+				swriter.WriteLine( "FlowChartScale=" + this.m_scFlowChart.FCScale.ToString( System.Globalization.CultureInfo.InvariantCulture ) );
+				swriter.WriteLine( "MapScale=" + this.m_scMap.FCScale.ToString( System.Globalization.CultureInfo.InvariantCulture ) );
+				swriter.WriteLine( "TextPitch=" + this.m_ucProcedure.FontPitch.ToString( System.Globalization.CultureInfo.InvariantCulture ) );
 				swriter.WriteLine( "GridSize=" + DS.m_sizeGrid.Width.ToString() );
 				swriter.WriteLine( "StartNumber=" + DS.m_nStartNumber.ToString() );
 
@@ -3458,7 +3467,7 @@ namespace Go
 						if( result == DialogResult.No )
 						{
 							m_cf.Close();
-							continue;
+							return;
 						}
 						m_bIncorrectControllerAlreadyDisplayed = true;
 					}

@@ -331,6 +331,9 @@ namespace Go
             switch (m_nFlowChartState)
             {
                 case FlowChartStateType.SelectionMode:
+                    // A rubber band being dragged is erased and its capture and DC released.
+                    if (m_nSelectionMode == SelectionMode.SelectionRect)
+                        StopXORSelection(m_ptLast);
                     if ((m_nSelectionMode == SelectionMode.InDrag) ||
                         (m_nSelectionMode == SelectionMode.InPaste))
                     {
@@ -459,6 +462,7 @@ namespace Go
             }
             
             m_fcd.m_fcCurrent.m_alFCI.Remove(fcib);
+            m_fcd.m_fcCurrent.m_alSelectedFCItems.Remove(fcib);
             foreach (FlowChartItemBase thisFcib in m_fcd.m_fcCurrent.m_alFCI)
             {
                 if (thisFcib.m_fcibNext1 == fcib)

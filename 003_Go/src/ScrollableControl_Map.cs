@@ -139,6 +139,7 @@ namespace Go
 		public void ClearAllFlowCharts()
 		{
 			m_alFlowChartControls.Clear();
+			m_alStartRects.Clear();
 			// Resetting the scroll position avoids keeping an offset left over from the previous
 			// chart set.
 			AutoScrollPosition = new Point(0,0);
@@ -222,11 +223,12 @@ namespace Go
 
 			Graphics g = CreateGraphics();
 
-			// Only the first start item of each chart is recorded, so m_alStartRects holds at most
-			// one rectangle per chart, in chart order. Charts without a start item add no entry,
-			// so an index into this list then no longer matches the chart index.
+			// Only the first start item of each chart is recorded, so m_alStartRects holds one
+			// rectangle per chart, in chart order. A chart without a start item gets an empty
+			// rectangle, which no point is in, so an index into this list matches the chart index.
 			foreach( FlowChartDrawer fcd in m_alFlowChartControls )
 			{
+				int nBefore = m_alStartRects.Count;
 				foreach( FlowChartItemBase fci in fcd.m_fcCurrent.m_alFCI )
 				{
 					FlowChartItem_Start fcis = fci as FlowChartItem_Start;
@@ -244,6 +246,8 @@ namespace Go
 						break;
 					}
 				}
+				if( m_alStartRects.Count == nBefore )
+					m_alStartRects.Add( Rectangle.Empty );
 			}
 
 			g.Dispose();
@@ -392,8 +396,8 @@ namespace Go
 
 			m_timer.Enabled = false;
 
-			// m_nIndexToShow is an index into m_alStartRects used directly as a chart index; this
-			// assumes one start rectangle per chart in the same order.
+			// m_nIndexToShow is an index into m_alStartRects used directly as a chart index; there
+			// is one start rectangle per chart in the same order.
 			string strInfo = ((FlowChartDrawer)m_alFlowChartControls[m_nIndexToShow]).m_fcCurrent.ProcName;
 			Cursor cc = Cursor.Current;
 			// The tooltip is placed below the cursor image, offset by the part of the cursor below

@@ -61,6 +61,7 @@ namespace Go
 				// Each text entry takes one font-height row in list order. MouseDown_SelectItem
 				// inverts this by dividing the y position by the same height.
 				g.FillRectangle(solBrush, new Rectangle(0, (nLineNumber * DS.m_fontText.Height), rectOn.Width, DS.m_fontText.Height));
+				solBrush.Dispose();
 
 				g.DrawString(ti.m_nLineNumber.ToString(), DS.m_fontText, Brushes.Black, 0.0f, nLineNumber * DS.m_fontText.Height);
 
@@ -532,6 +533,7 @@ namespace Go
 
 			SolidBrush solBrush = new SolidBrush(col);
 			g.FillRectangle(solBrush, new Rectangle(0, (nLineNumber * DS.m_fontText.Height), rectOn.Width, DS.m_fontText.Height));
+			solBrush.Dispose();
 
 			g.DrawString(ti2.m_nLineNumber.ToString(), DS.m_fontText, Brushes.Black, 0.0f, nLineNumber * DS.m_fontText.Height);
 

@@ -841,10 +841,9 @@ namespace Go
             for (int i = 0; i < DS.m_ioMaster.anMotor.Length; ++i)
             {	// These will send updates back to outputs window
                 DS.m_ioWindow.anMotor[i] = DS.m_ioMaster.anMotor[i];
-                // Speeds from -4 to +5 count as stopped. A speed of -5 falls through to the
-                // reverse branch and shows as reverse at 10%. The power list is reset to 100% only
+                // Speeds from -5 to +5 count as stopped. The power list is reset to 100% only
                 // if a direction was shown, so the list is not touched every refresh.
-                if (DS.m_ioWindow.anMotor[i] <= 5 && DS.m_ioWindow.anMotor[i] > -5)
+                if (DS.m_ioWindow.anMotor[i] <= 5 && DS.m_ioWindow.anMotor[i] >= -5)
                 {
                     if (m_abmMotorRev[m_nNumMotors - i - 1].Checked || m_abmMotorFwd[m_nNumMotors - i - 1].Checked)
                     {
