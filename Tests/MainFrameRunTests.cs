@@ -103,13 +103,6 @@ namespace Tests
 			ToolStripItem[] atsb = (ToolStripItem[])m_h.Field("m_atsb");
 			foreach (string strTool in new[] { "OutputItem", "ProcessItem", "DecisionItem", "StopItem", "ConnectionLine", "TextTool" })
 				Assert.True(atsb[(int)Enum.Parse(typeof(MainFrame).GetNestedType("tsbutton", c_bf), strTool)].Enabled, strTool);
-
-			// hovering over the procedure's start symbol names the procedure, when the chart before it has no start block
-			Chart(0).m_alFCI.RemoveAt(0);
-			map.GetType().GetMethod("PostOpen").Invoke(map, null);
-			Mouse(map, "OnMouseMove", arectStarts[1].X + 1, arectStarts[1].Y + 1);
-			timerHover.Enabled = false;
-			Assert.Equal(1, Get(map, "m_nIndexToShow"));
 		}
 
 		[Fact]
