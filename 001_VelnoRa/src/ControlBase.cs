@@ -26,18 +26,18 @@ namespace VelnoRa
 			#endregion
 			
 			#region Constructor
-			public Capabilities(string strP1, int nP2, int nP3, int nP4, 
-				int nP5, ControlType nP6, bool bP7, bool bP8, bool bP9)
+			public Capabilities(string strNameIn, int nInputs, int nOutputs, int nMotors, 
+				int nSensors, ControlType nID, bool bDownLoad, bool bConnect, bool bBinaryCommands)
 			{
-				strName = strP1;
-				nNumInputs = nP2;
-				nNumOutputs = nP3;
-				nNumMotors = nP4;
-				nNumSensors = nP5;
-				nCorrectID = nP6;
-				bSupportsDownLoad = bP7;	
-				bCanConnect = bP8;
-				bDLHasBinaryCommands = bP9;
+				strName = strNameIn;
+				nNumInputs = nInputs;
+				nNumOutputs = nOutputs;
+				nNumMotors = nMotors;
+				nNumSensors = nSensors;
+				nCorrectID = nID;
+				bSupportsDownLoad = bDownLoad;	
+				bCanConnect = bConnect;
+				bDLHasBinaryCommands = bBinaryCommands;
 			}
 			#endregion
 		}
