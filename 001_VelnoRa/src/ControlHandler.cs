@@ -193,7 +193,6 @@ namespace VelnoRa
 					szBuffer.Length =0;
 				}
 
-				strValue = szBuffer.ToString();
 				cph.FriendlyName = szBuffer.ToString();
 
 				devList.Add(cph);
@@ -273,14 +272,14 @@ namespace VelnoRa
 				dlg.ComPortSelection = nPortSelection;
 
 				//Selection is just the value of the enum
-				if ((int)m_nRegCopyPortType == (int)PortType.ComPort)
+				if (m_nRegCopyPortType == PortType.ComPort)
 				{
 					// The radio index matches the PortType values: 0 is COM, 1 is USB.
-					dlg.PortSelection = (int)0;
+					dlg.PortSelection = 0;
 				}
 				else
 				{
-					dlg.PortSelection = (int)1;
+					dlg.PortSelection = 1;
 				}
 
 				//populate the checkbox
@@ -338,7 +337,7 @@ namespace VelnoRa
 		{
 			PortType pt;
 
-			if ((int)m_nRegCopyPortType == (int)PortType.ComPort)
+			if (m_nRegCopyPortType == PortType.ComPort)
 			{
 				pt = PortType.ComPort;
 			}
@@ -378,7 +377,7 @@ namespace VelnoRa
 		{
 			PortType pt;
 
-			if ((int)m_nRegCopyPortType == (int)PortType.ComPort)
+			if (m_nRegCopyPortType == PortType.ComPort)
 			{
 				pt = PortType.ComPort;
 			}
