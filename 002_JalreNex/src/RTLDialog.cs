@@ -41,7 +41,7 @@ namespace JalreNex
 				// The form itself passes false: its own children are not moved here, since the
 				// RightToLeftLayout set in the constructor mirrors them; only controls nested in
 				// containers are swapped by hand.
-				RTLS2(this, false);
+				RTLSwapChildren(this, false);
 			}
 
 			// Called after mirroring so Load handlers see the final positions.
@@ -54,7 +54,7 @@ namespace JalreNex
 		// made to handle other cases that may/potentially exist in dialogs. General
 		// UserControls are not given consideration here to keep this proc short.  At
 		// the same time, I know this is not the best way to check the types for switching.
-		private void RTLS2(Control control, bool bSwap)
+		private void RTLSwapChildren(Control control, bool bSwap)
 		{
 			// swap positions of controls
 			if (bSwap)
@@ -72,7 +72,7 @@ namespace JalreNex
 				// Exact type checks, so derived types such as TabPage or FlowLayoutPanel do not
 				// match here; tab pages are reached only through their TabControl.
 				if (c.GetType() == typeof(Panel) || c.GetType() == typeof(GroupBox))
-					RTLS2(c, true);
+					RTLSwapChildren(c, true);
 
 				// if a tab-control exists, change and recalc.
 				if (c.GetType() == typeof(TabControl))
@@ -82,7 +82,7 @@ namespace JalreNex
 					tc.RightToLeftLayout = true;
 
 					foreach (Control cTab in c.Controls)
-						RTLS2(cTab, true);
+						RTLSwapChildren(cTab, true);
 				}
 
 				//
