@@ -465,41 +465,41 @@ namespace JalreNex
 
         public static void Stop(int nChan)
         {
-            ulong Stop;
-            Win32.QueryPerformanceCounter(out Stop);
-            Stop -= m_CurrentStart[nChan];
-            Stop = Stop / m_frequency;
-            m_LastCalcedValue[nChan] = Stop;
+            ulong nElapsed;
+            Win32.QueryPerformanceCounter(out nElapsed);
+            nElapsed -= m_CurrentStart[nChan];
+            nElapsed = nElapsed / m_frequency;
+            m_LastCalcedValue[nChan] = nElapsed;
             m_Number[nChan]++;
-            m_Total[nChan] += Stop;
-            m_Min[nChan] = Math.Min(m_Min[nChan], Stop);
-            m_Max[nChan] = Math.Max(m_Max[nChan], Stop);
+            m_Total[nChan] += nElapsed;
+            m_Min[nChan] = Math.Min(m_Min[nChan], nElapsed);
+            m_Max[nChan] = Math.Max(m_Max[nChan], nElapsed);
         }
 
         //This measures the time between the calls to this method.
         public static void RepeatTime(int nChan)
         {
-            ulong RepeatTime;
-            Win32.QueryPerformanceCounter(out RepeatTime);
+            ulong nNow;
+            Win32.QueryPerformanceCounter(out nNow);
 
             // The first call only records the time; a zero start means no earlier call, so Clear
             // resets this.
             if (m_CurrentStart[nChan] == 0)
             {
-                m_CurrentStart[nChan] = RepeatTime;
+                m_CurrentStart[nChan] = nNow;
                 return;
             }
 
-            ulong Value = RepeatTime - m_CurrentStart[nChan];
-            m_CurrentStart[nChan] = RepeatTime;
+            ulong nElapsed = nNow - m_CurrentStart[nChan];
+            m_CurrentStart[nChan] = nNow;
 
-            Value = Value / m_frequency;
+            nElapsed = nElapsed / m_frequency;
 
             m_Number[nChan]++;
-            m_Total[nChan] += Value;
-            m_Min[nChan] = Math.Min(m_Min[nChan], Value);
-            m_Max[nChan] = Math.Max(m_Max[nChan], Value);
-            m_LastCalcedValue[nChan] = Value;
+            m_Total[nChan] += nElapsed;
+            m_Min[nChan] = Math.Min(m_Min[nChan], nElapsed);
+            m_Max[nChan] = Math.Max(m_Max[nChan], nElapsed);
+            m_LastCalcedValue[nChan] = nElapsed;
         }
 
         public static float GetValue(int nChan)
