@@ -972,18 +972,18 @@ namespace Go
 		}
 
 		public void SetFormTitle()
-		{ string	str;
-		if( m_strOpenFileName == null )
 		{
-			string	strTitle = MT.LU( "APP_TITLE" );
-			str = strTitle;
-		}
-		else
-		{
-			string	strTitle = MT.LU( "APP_TITLE" );
-			str = Path.GetFileName( m_strOpenFileName ) + " - " + strTitle;
-		}
-		Text = str;
+			string	str;
+			if( m_strOpenFileName == null )
+			{
+				str = MT.LU( "APP_TITLE" );
+			}
+			else
+			{
+				string	strTitle = MT.LU( "APP_TITLE" );
+				str = Path.GetFileName( m_strOpenFileName ) + " - " + strTitle;
+			}
+			Text = str;
 		}
 
 
@@ -2598,7 +2598,10 @@ namespace Go
 			FlowChart		fci;
 
 			if( nIndex >= 0 )
-				fci = (FlowChart)DS.m_alFlowCharts[ nIndex ]; else fci = null;if( fci == null )
+				fci = (FlowChart)DS.m_alFlowCharts[ nIndex ];
+			else
+				fci = null;
+			if( fci == null )
 				return;
 
 			string				str = "";
@@ -3460,9 +3463,8 @@ namespace Go
 					nControllerID = m_cf.GetActualID();
 					if( nControllerID != m_capIF.nCorrectID )
 					{
-						string[]			s5 = new string[] { string.Format( MT.LU( "CONIF_E3B1" ), TurnControllerIDToString( m_capIF.nCorrectID ) ),
-							"\n", string.Format( MT.LU( "CONIF_E3B2" ), TurnControllerIDToString( nControllerID ) ), "\n", MT.LU( "CONIF_E3B3" ) };
-						str = string.Concat( s5 );
+						str = string.Concat( new string[] { string.Format( MT.LU( "CONIF_E3B1" ), TurnControllerIDToString( m_capIF.nCorrectID ) ),
+							"\n", string.Format( MT.LU( "CONIF_E3B2" ), TurnControllerIDToString( nControllerID ) ), "\n", MT.LU( "CONIF_E3B3" ) } );
 						result = RTLHelp.RTLMessageBoxShow( str, MT.LU( "CONIF_E3H" ), MessageBoxButtons.YesNo, MessageBoxIcon.Error );
 						if( result == DialogResult.No )
 						{
