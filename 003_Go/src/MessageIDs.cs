@@ -304,7 +304,7 @@ namespace Go
 			"PAN_IO_MOT20",
 			"PAN_IO_MOT10",
 
-			// ===== Added with the parts that use them =====
+			// ===== Further parts of 001_VelnoRa and 003_Go =====
 			// DialogInterface.cs - the interface choice (001_VelnoRa)
 			"C_DI_TITLE",
 			"C_DI_INTERFACE",
