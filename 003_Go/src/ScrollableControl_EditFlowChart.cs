@@ -412,9 +412,9 @@ namespace Go
                 if (m_fcd.m_fcCurrent.m_alConnections.Contains(li))
                 {
                     // need to know who else points to this infos next
-                    FlowChartItemBase fcibNext = li.m_fcibFrom;
-                    if (fcibNext.m_fcibNext1 == li.m_fcibTo) fcibNext.m_fcibNext1 = null;
-                    if (fcibNext.m_fcibNext2 == li.m_fcibTo) fcibNext.m_fcibNext2 = null;
+                    FlowChartItemBase fcibFrom = li.m_fcibFrom;
+                    if (fcibFrom.m_fcibNext1 == li.m_fcibTo) fcibFrom.m_fcibNext1 = null;
+                    if (fcibFrom.m_fcibNext2 == li.m_fcibTo) fcibFrom.m_fcibNext2 = null;
                     m_fcd.m_fcCurrent.m_alConnections.Remove(li);
                 }
             m_fcd.m_fcCurrent.m_alSelectedConnections.Clear();
@@ -522,8 +522,8 @@ namespace Go
             m_bLearnFirstTimer = true;
             SetStatusText(MT.LU("FC_S6"));
 
-            bool bInError;
-            FlowChartItem_Start fcs = m_fcd.m_fcCurrent.GetPointerToStart(out bInError);
+            bool bIsStart;
+            FlowChartItem_Start fcs = m_fcd.m_fcCurrent.GetPointerToStart(out bIsStart);
             m_nLearnLastY = (int)fcs.Location.Y - 5;
             m_nLearnXOffset = (int)fcs.Location.X;
             m_fcibLearnLastItem = fcs;
@@ -595,20 +595,20 @@ namespace Go
             // whole seconds with a minimum of 1, so 0.4 s becomes 1 and 2.5 s becomes 3. At higher
             // levels it is rounded to tenths with a minimum of 0.1, so 1.25 s becomes 1.3.
             TimeSpan ts = DateTime.Now - m_dtLearnLast;
-            float nTime = (float)ts.TotalSeconds;
+            float fTime = (float)ts.TotalSeconds;
             if (LevelOptions.Level == 0)
             {
-                nTime = (float)Math.Round(nTime, MidpointRounding.AwayFromZero);
-                if (nTime < 1.0) nTime = 1F;
+                fTime = (float)Math.Round(fTime, MidpointRounding.AwayFromZero);
+                if (fTime < 1.0) fTime = 1F;
             }
             else
             {
-                nTime = (float)Math.Round(nTime, 1, MidpointRounding.AwayFromZero);
-                if (nTime < 0.1) nTime = 0.1F;
+                fTime = (float)Math.Round(fTime, 1, MidpointRounding.AwayFromZero);
+                if (fTime < 0.1) fTime = 0.1F;
             }
 
             FlowChartItem_Process.ProcessParameters fcpp = new FlowChartItem_Process.ProcessParameters(FlowChartItem_Process.ProcessType.Wait);
-            fcpp.m_strWait = nTime.ToString();
+            fcpp.m_strWait = fTime.ToString();
             (m_fti_Adding as FlowChartItem_Process).m_parameters = fcpp;
 
             // The clock restarts after the wait is made, so the next wait measures only the time
@@ -751,9 +751,9 @@ namespace Go
                     if (m_fti_Adding.m_fcibNext1.Location.Y < fY + DS.m_sizeGrid.Height)
                     {
                         float f = fY + DS.m_sizeGrid.Height - m_fti_Adding.m_fcibNext1.Location.Y;
-                        foreach (FlowChartItemBase fThis in m_fcd.m_fcCurrent.m_alFCI)
-                            if ((fThis.Location.Y > fYPos) && ((object)fThis != (object)m_fti_Adding))
-                                fThis.Location = new PointF(fThis.Location.X, fThis.Location.Y + f);
+                        foreach (FlowChartItemBase fcibOther in m_fcd.m_fcCurrent.m_alFCI)
+                            if ((fcibOther.Location.Y > fYPos) && (fcibOther != m_fti_Adding))
+                                fcibOther.Location = new PointF(fcibOther.Location.X, fcibOther.Location.Y + f);
                     }
 
                     bAdjust = true;
@@ -1706,8 +1706,7 @@ namespace Go
             m_menuMainArea = new ContextMenuStrip();
             m_smScale = new ToolStripMenuItem(MT.LU("FC_M1"));
             m_menuMainArea.Items.Add(m_smScale);
-            ToolStripItem mnuTmpSep = new ToolStripSeparator();
-            m_menuMainArea.Items.Add(mnuTmpSep);
+            m_menuMainArea.Items.Add(new ToolStripSeparator());
             m_smDelete = new ToolStripMenuItem();
             m_smDelete.Text = MT.LU("FC_M2");
             m_smDelete.Click += m_smDelete_Click;
@@ -1789,9 +1788,9 @@ namespace Go
             m_menuRightClick.Items.Add(m_smBreakPoint);
 
             // This item is wired to delete the clicked block.
-            ToolStripMenuItem smProps = new ToolStripMenuItem(MT.LU("FC_M9"));
-            smProps.Click += DeleteItem_Click;
-            m_menuRightClick.Items.Add(smProps);
+            ToolStripMenuItem smDelete = new ToolStripMenuItem(MT.LU("FC_M9"));
+            smDelete.Click += DeleteItem_Click;
+            m_menuRightClick.Items.Add(smDelete);
         }
         private void ShowRightClickMenu(Point pt)
         {
