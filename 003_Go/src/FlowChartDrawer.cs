@@ -613,8 +613,7 @@ namespace Go
             g.ScaleTransform(m_fScale, m_fScale);
 
             PointF[] pt = new PointF[] { (PointF)m_scDrawingSurface.AutoScrollPosition };
-            Point ptPosOnParent = m_rectPosOnParent.Location;
-            pt[0].X = pt[0].X + ptPosOnParent.X;
+            pt[0].X = pt[0].X + m_rectPosOnParent.X;
             TransformPoints(g, CoordinateSpace.World, CoordinateSpace.Device, pt);
             g.TranslateTransform(pt[0].X, pt[0].Y);
         }

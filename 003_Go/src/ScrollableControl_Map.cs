@@ -191,9 +191,9 @@ namespace Go
 				// control give 600/1200 = 0.5 horizontally; the smaller of width and height ratio
 				// wins so both fit. With no charts nWidth and nHeight stay 0, and the float
 				// division gives infinity or NaN rather than throwing.
-				float fWidthDiff = (float)this.Width / (float)nWidth;
-				float fHeight = (float)this.Height / (float)nHeight;
-				fTemp = Math.Min( fWidthDiff, fHeight );
+				float fWidthRatio = (float)this.Width / (float)nWidth;
+				float fHeightRatio = (float)this.Height / (float)nHeight;
+				fTemp = Math.Min( fWidthRatio, fHeightRatio );
 
 				nWidth = 0;
 				nHeight = 0;

@@ -47,9 +47,9 @@ namespace Go
 			// These widths set the layout columns: the line number, then "B" for a breakpoint,
 			// then the text. Indented text starts past the wider "XXXX" column. DrawItem must
 			// measure the same strings, or a redrawn line will not line up with a full paint.
-			SizeF size = g.MeasureString("000 ", DS.m_fontText);
-			SizeF size2 = g.MeasureString("000 B ", DS.m_fontText);
-			SizeF size3 = g.MeasureString("000 B XXXX", DS.m_fontText);
+			SizeF sizeToBreak = g.MeasureString("000 ", DS.m_fontText);
+			SizeF sizeToText = g.MeasureString("000 B ", DS.m_fontText);
+			SizeF sizeToIndent = g.MeasureString("000 B XXXX", DS.m_fontText);
 
 			SolidBrush solBrush;
 
@@ -67,17 +67,17 @@ namespace Go
 
 				if (ti.m_fcibThis != null && ti.m_fcibThis.BreakPointSet)
 				{
-					g.DrawString("B", DS.m_fontText, Brushes.Black, size.Width, nLineNumber * DS.m_fontText.Height);
+					g.DrawString("B", DS.m_fontText, Brushes.Black, sizeToBreak.Width, nLineNumber * DS.m_fontText.Height);
 				}
 
 				if (ti.m_bIndent)
 				{
 					// Do some indenting
-					xPos = size3.Width;
+					xPos = sizeToIndent.Width;
 				}
 				else
 				{
-					xPos = size2.Width;
+					xPos = sizeToText.Width;
 				}
 
 				if (ti.m_bItalic)
@@ -515,9 +515,9 @@ namespace Go
 		{
 			int nLineNumber = 0;
 
-			SizeF size = g.MeasureString("000 ", DS.m_fontText);
-			SizeF size2 = g.MeasureString("000 B ", DS.m_fontText);
-			SizeF size3 = g.MeasureString("000 B XXXX", DS.m_fontText);
+			SizeF sizeToBreak = g.MeasureString("000 ", DS.m_fontText);
+			SizeF sizeToText = g.MeasureString("000 B ", DS.m_fontText);
+			SizeF sizeToIndent = g.MeasureString("000 B XXXX", DS.m_fontText);
 
 			FlowChart.TextInfo ti2 = null;
 			foreach (FlowChart.TextInfo ti in m_fcCurrent.m_alText)
@@ -539,18 +539,18 @@ namespace Go
 
 			if (ti2.m_fcibThis != null && ti2.m_fcibThis.BreakPointSet)
 			{
-				g.DrawString("B", DS.m_fontText, Brushes.Black, size.Width, nLineNumber * DS.m_fontText.Height);
+				g.DrawString("B", DS.m_fontText, Brushes.Black, sizeToBreak.Width, nLineNumber * DS.m_fontText.Height);
 			}
 
 			float xPos;
 			if (ti2.m_bIndent)
 			{
 				// Do some indenting
-				xPos = size3.Width;
+				xPos = sizeToIndent.Width;
 			}
 			else
 			{
-				xPos = size2.Width;
+				xPos = sizeToText.Width;
 			}
 			if (ti2.m_bItalic)
 				g.DrawString(ti2.m_str, DS.m_fontTextItalic, Brushes.Red, xPos, nLineNumber * DS.m_fontText.Height);
