@@ -551,8 +551,7 @@ namespace Go
             // load.
             sb.AppendFormat("{0},{1},", FileNamePortable.TranslateToPortableName(m_parameters.m_strSound), m_parameters.m_nSoundType);
 
-            // The object cast makes this bind to the AppendFormat overload with a single argument.
-            sb.AppendFormat("{0}", (object)m_parameters.m_strBinaryOutput);
+            sb.AppendFormat("{0}", m_parameters.m_strBinaryOutput);
 
             str = sb.ToString();
         }
@@ -564,8 +563,8 @@ namespace Go
         {
             // The fields are read in the order GetSaveString writes them. Entries are appended to
             // the existing lists, so this expects a freshly built item with empty lists.
-            m_ptLocation.X = (float)(float.Parse(strP[0], System.Globalization.CultureInfo.InvariantCulture));
-            m_ptLocation.Y = (float)(float.Parse(strP[1], System.Globalization.CultureInfo.InvariantCulture));
+            m_ptLocation.X = float.Parse(strP[0], System.Globalization.CultureInfo.InvariantCulture);
+            m_ptLocation.Y = float.Parse(strP[1], System.Globalization.CultureInfo.InvariantCulture);
 
             m_nNext1PreFixup = int.Parse(strP[2]);
             m_nNext2PreFixup = int.Parse(strP[3]);
@@ -818,12 +817,12 @@ namespace Go
         {
             // Compiling needs plain integers, because the text is parsed rather than evaluated.
             // The off instructions are only added if every on entry succeeded.
-            if (false == GetCompileInfo_SwitchOutput_Sub(alCi, cdhg.GetCapabilities().nNumOutputs, 16, m_parameters.m_alOutputsOn))
+            if (false == GetCompileInfo_SwitchOutput_Sub(alCi, cdhg.GetCapabilities().nNumOutputs, (byte)CompileInfo.Instr.OutputOn, m_parameters.m_alOutputsOn))
             {
                 return; // error string already set
             }
 
-            GetCompileInfo_SwitchOutput_Sub(alCi, cdhg.GetCapabilities().nNumOutputs, 24, m_parameters.m_alOutputsOff);
+            GetCompileInfo_SwitchOutput_Sub(alCi, cdhg.GetCapabilities().nNumOutputs, (byte)CompileInfo.Instr.OutputOff, m_parameters.m_alOutputsOff);
         }
 
         private bool GetCompileInfo_SwitchOutput_Sub(ArrayList alCi, int nNumOutputs, byte cInstruction, ArrayList alParse)
@@ -921,19 +920,19 @@ namespace Go
                 switch (nMotor)
                 {
                     case 0:
-                        nInstr = (CompileInfo.Instr)(byte)(160 + nPow);
+                        nInstr = (CompileInfo.Instr)(byte)((byte)CompileInfo.Instr.MotorAPower + nPow);
                         break;
 
                     case 1:
-                        nInstr = (CompileInfo.Instr)(byte)(176 + nPow);
+                        nInstr = (CompileInfo.Instr)(byte)((byte)CompileInfo.Instr.MotorBPower + nPow);
                         break;
 
                     case 2:
-                        nInstr = (CompileInfo.Instr)(byte)(208 + nPow);
+                        nInstr = (CompileInfo.Instr)(byte)((byte)CompileInfo.Instr.MotorCPower + nPow);
                         break;
 
                     case 3:
-                        nInstr = (CompileInfo.Instr)(byte)(224 + nPow);
+                        nInstr = (CompileInfo.Instr)(byte)((byte)CompileInfo.Instr.MotorDPower + nPow);
                         break;
                 }
 
@@ -962,11 +961,11 @@ namespace Go
 
                     if ((n & 1) != 0)
                     {
-                        instr = (CompileInfo.Instr)(byte)(16 + i); //OUT X On   Binary Output, Output High : 0x10 +8 = 0 0001 xxx 
+                        instr = (CompileInfo.Instr)(byte)((byte)CompileInfo.Instr.OutputOn + i); //OUT X On   Binary Output, Output High : 0x10 +8 = 0 0001 xxx 
                     }
                     else
                     {
-                        instr = (CompileInfo.Instr)(byte)(24 + i); //OUT X Off  Binary Output, Output Low  : 0x18 +8 = 0 0011 xxx
+                        instr = (CompileInfo.Instr)(byte)((byte)CompileInfo.Instr.OutputOff + i); //OUT X Off  Binary Output, Output Low  : 0x18 +8 = 0 0011 xxx
                     }
 
                     alCi.Add(new CI_NoFix(instr, this));

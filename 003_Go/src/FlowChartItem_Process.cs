@@ -581,9 +581,7 @@ namespace Go
                 alCi.Add(new CI_NoFix(nZeroVar, this));
                 alCi.Add(new CI_Gosub(CompileInfo.Instr.GoSub, this, m_parameters.m_strProcedure));
                 alCi.Add(new CI_NoFix(nUp1Var, this));
-                // Here NOP with a ConstG2 constant stands for loading B with the count.
-                // LetBeqConst has the same value, 0x40.
-                alCi.Add(new CI_ConstG2(CompileInfo.Instr.NOP, this, (byte)nRepeat));
+                alCi.Add(new CI_ConstG2(CompileInfo.Instr.LetBeqConst, this, (byte)nRepeat));
                 alCi.Add(new CI_NoFix(nCountVar, this));
                 alCi.Add(new CI_BrRel(CompileInfo.Instr.BranchAltB, this, -4));
             }
@@ -703,7 +701,7 @@ namespace Go
                 {
                     case VarType.X: alCi.Add(new CI_NoFix(CompileInfo.Instr.LetBeqX, this)); break;
                     case VarType.Y: alCi.Add(new CI_NoFix(CompileInfo.Instr.LetBeqY, this)); break;
-                    case VarType.Const: alCi.Add(new CI_ConstG2(CompileInfo.Instr.NOP, this, (byte)nConstB)); break;
+                    case VarType.Const: alCi.Add(new CI_ConstG2(CompileInfo.Instr.LetBeqConst, this, (byte)nConstB)); break;
                 }
             }
 

@@ -62,11 +62,11 @@ namespace Go
 			// The width of one X is added as side padding and half its height as top and bottom
 			// padding; e.g. text 100.3 x 28.6 with X 9.4 x 14.2 gives 110 x 36 after rounding away
 			// from zero.
-			SizeF mystery = g.MeasureString("X", font);
+			SizeF sizeX = g.MeasureString("X", font);
 
 			// the X here is a fudge factor to ensure that we only calculate with integer dimensions
-			return new SizeF((float)Math.Round(measured.Width + mystery.Width, MidpointRounding.AwayFromZero),
-				(float)Math.Round(measured.Height + mystery.Height/2, MidpointRounding.AwayFromZero));
+			return new SizeF((float)Math.Round(measured.Width + sizeX.Width, MidpointRounding.AwayFromZero),
+				(float)Math.Round(measured.Height + sizeX.Height/2, MidpointRounding.AwayFromZero));
 		}
 
 		public FlowChartItem_Text(Point ptLocation)
