@@ -317,7 +317,7 @@ namespace Go
         /// </summary>
         void SetCheckBoxPanelControls(Label label, int nNewLength, ref BMCheckBox[] aCb, ref Label[] aLb, bool bIsInput)
         {
-            int i, j, column;
+            int i, j, row;
 
             if ((aCb == null) || (aCb.Length < nNewLength))
             {	// Create new controls (for group may be any one column at a time)
@@ -335,28 +335,28 @@ namespace Go
                 Array.Resize(ref aCb, nNewLength);
                 Array.Resize(ref aLb, nNewLength);
 
-                for (column = i; column < nNewLength; ++column)
+                for (row = i; row < nNewLength; ++row)
                 {	// Add new
                     if(bIsInput)
-                        aCb[column] = new BMCheckBox(BMCheckBox.Colour.Yellow);
+                        aCb[row] = new BMCheckBox(BMCheckBox.Colour.Yellow);
                     else
-                        aCb[column] = new BMCheckBox(BMCheckBox.Colour.Red);
+                        aCb[row] = new BMCheckBox(BMCheckBox.Colour.Red);
 
                     // Rows are placed from the header label using the template offset, one row
                     // spacing per row. Inputs are at (3, 25) from the header, 17 pixels apart.
-                    aCb[column].Location = new Point(label.Location.X + m_ptCheckBox1Position.X, label.Location.Y + m_ptCheckBox1Position.Y + m_nCheckBoxSpacing * column);
-                    aCb[column].Size = m_szCheckBox1Size;
+                    aCb[row].Location = new Point(label.Location.X + m_ptCheckBox1Position.X, label.Location.Y + m_ptCheckBox1Position.Y + m_nCheckBoxSpacing * row);
+                    aCb[row].Size = m_szCheckBox1Size;
                     if (bIsInput)
-                        aCb[column].CheckedChanged += new BMCheckBox.CheckedChangedEventHandler(this.checkBox_CheckedChanged_Input);
+                        aCb[row].CheckedChanged += new BMCheckBox.CheckedChangedEventHandler(this.checkBox_CheckedChanged_Input);
                     else
-                        aCb[column].CheckedChanged += new BMCheckBox.CheckedChangedEventHandler(this.checkBox_CheckedChanged_Output);
-                    this.Controls.Add(aCb[column]);
+                        aCb[row].CheckedChanged += new BMCheckBox.CheckedChangedEventHandler(this.checkBox_CheckedChanged_Output);
+                    this.Controls.Add(aCb[row]);
 
-                    aLb[column] = new Label();
-                    aLb[column].Location = new Point(label.Location.X + m_ptLabel1Position.X, label.Location.Y + m_ptLabel1Position.Y + m_nCheckBoxSpacing * column);
-                    aLb[column].Size = m_szLabel1Size;
-                    aLb[column].Text = (column + 1).ToString();
-                    this.Controls.Add(aLb[column]);
+                    aLb[row] = new Label();
+                    aLb[row].Location = new Point(label.Location.X + m_ptLabel1Position.X, label.Location.Y + m_ptLabel1Position.Y + m_nCheckBoxSpacing * row);
+                    aLb[row].Size = m_szLabel1Size;
+                    aLb[row].Text = (row + 1).ToString();
+                    this.Controls.Add(aLb[row]);
                 }
             }
             else if (aCb.Length > nNewLength)
@@ -405,7 +405,7 @@ namespace Go
         /// </summary>
         void SetNudSensorPanelControls(Label label, int nNewLength, ref NumericUpDown[] aNud, ref Label[] aLb)
         {
-            int i, j, column;
+            int i, j, row;
 
             if ((aNud == null) || (aNud.Length < nNewLength))
             {	// Create new multipliers (for group may be any one column at a time)
@@ -420,23 +420,23 @@ namespace Go
                 Array.Resize(ref aNud, nNewLength);
                 Array.Resize(ref aLb, nNewLength);
 
-                for (column = i; column < nNewLength; ++column)
+                for (row = i; row < nNewLength; ++row)
                 {	// Add new
-                    aNud[column] = new NumericUpDown();
-                    aNud[column].Location = new Point(label.Location.X + m_ptNumericUpDown1Position.X, label.Location.Y + m_ptNumericUpDown1Position.Y + m_nMotorAndSensorSpacing * column);
-                    aNud[column].Size = m_szNumericUpDown1Size;
-                    aNud[column].ValueChanged += new System.EventHandler(this.numericUpDown_Sensor_ValueChanged);
-                    aNud[column].DecimalPlaces = 0;
-                    aNud[column].Minimum = (decimal)-100.0;
-                    aNud[column].Maximum = (decimal)100.0;
-                    aNud[column].Increment = (decimal)1.0;
-                    this.Controls.Add(aNud[column]);
+                    aNud[row] = new NumericUpDown();
+                    aNud[row].Location = new Point(label.Location.X + m_ptNumericUpDown1Position.X, label.Location.Y + m_ptNumericUpDown1Position.Y + m_nMotorAndSensorSpacing * row);
+                    aNud[row].Size = m_szNumericUpDown1Size;
+                    aNud[row].ValueChanged += new System.EventHandler(this.numericUpDown_Sensor_ValueChanged);
+                    aNud[row].DecimalPlaces = 0;
+                    aNud[row].Minimum = (decimal)-100.0;
+                    aNud[row].Maximum = (decimal)100.0;
+                    aNud[row].Increment = (decimal)1.0;
+                    this.Controls.Add(aNud[row]);
 
-                    aLb[column] = new Label();
-                    aLb[column].Location = new Point(label.Location.X + m_ptSensorLabel1Position.X, label.Location.Y + m_ptSensorLabel1Position.Y + m_nMotorAndSensorSpacing * column);
-                    aLb[column].Size = m_szSensorLabel1Size;
-                    aLb[column].Text = (column + 1).ToString();
-                    this.Controls.Add(aLb[column]);
+                    aLb[row] = new Label();
+                    aLb[row].Location = new Point(label.Location.X + m_ptSensorLabel1Position.X, label.Location.Y + m_ptSensorLabel1Position.Y + m_nMotorAndSensorSpacing * row);
+                    aLb[row].Size = m_szSensorLabel1Size;
+                    aLb[row].Text = (row + 1).ToString();
+                    this.Controls.Add(aLb[row]);
                 }
             }
             else if (aNud.Length > nNewLength)
@@ -647,9 +647,9 @@ namespace Go
                 cb.Enabled = !bReadOnly;
             }
 
-            foreach (ComboBox ns in m_acbMotorPower)
+            foreach (ComboBox cb in m_acbMotorPower)
             {	// some are special purposes
-                ns.Enabled = !bReadOnly;
+                cb.Enabled = !bReadOnly;
             }
         }
 
